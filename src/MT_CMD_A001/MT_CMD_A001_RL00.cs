@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using MTStdDataExchange.Entity;
+
+namespace GarsaVik.MT_CMD_A001
+{
+    class MT_CMD_A001_RL00 : AbstractConvertScaleData<MTStdDataExchange.Entity.MT_CMD_A001>
+    {
+        /// <param name="scaleInfo">秤信息</param>
+        /// <param name="command">MTSCP命令信息</param>
+        public MT_CMD_A001_RL00(MTStdScaleInfo scaleInfo, MTStdCommand command)
+            : base(scaleInfo, command)
+        { 
+        }
+        /// <returns>秤指令数据</returns>
+        public override Byte[] ConvertData(MTStdDataExchange.Entity.MT_CMD_A001 scaledata, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A001> transferParam)
+        {
+            Byte[] buffer = new Byte[68];
+
+            if (scaledata == null)
+            {
+                return buffer;
+            }
+
+            System.BitConverter.GetBytes(scaledata.PLUNo).CopyTo(buffer, 0);
+
+            if (scaledata.ItemNo.Length < 13)
+            {
+                scaledata.ItemNo = scaledata.ItemNo.PadLeft(13,'0');
+            }
+            else if (scaledata.ItemNo.Length > 13)
+            {
+                scaledata.ItemNo = scaledata.ItemNo.Substring(scaledata.ItemNo.Length - 13, 13);
+            }
+
+            int len = scaledata.ItemNo.Length < 13 ? scaledata.ItemNo.Length : 13;
+            Encoding.Default.GetBytes(scaledata.ItemNo.Substring(0,len)).CopyTo(buffer, 4);
+
+            foreach (PLUDesc desc in scaledata.PLUName)
+            {
+                if (desc.TypeID == PLUDescTypeEnum.Root)
+                {
+                    len = desc.TypeValue.Length < 28 ? desc.TypeValue.Length : 28;
+                    Encoding.Default.GetBytes(desc.TypeValue.Substring(0, len)).CopyTo(buffer, 17);
+                    break;
+                }
+            }
+
+            foreach (PLUPrice price in scaledata.Price)
+            {
+                if (price.TypeID == PLUPriceTypeEnum.Price1)
+                {
+                    System.BitConverter.GetBytes((Int32)(price.TypeValue * (int)System.Math.Pow(10, Command.DecimalDigits))).CopyTo(buffer, 46);
+                }
+            }
+
+            foreach (PLULabel label in scaledata.LabelNo)
+            {
+                if (label.TypeID == PLULabelEnum.fixlabel)
+                {
+                    buffer[50] = System.BitConverter.GetBytes(label.TypeValue)[0];
+                }
+            }
+
+            buffer[51] = (byte)scaledata.TareNo;
+
+            System.BitConverter.GetBytes((UInt16)scaledata.SANo).CopyTo(buffer, 52);
+
+            if (scaledata.CountType == PLUCountTypeEnum.wupin && scaledata.PriceMethod == PriceMethodEnum.Count)
+            {
+                len = scaledata.Unit.Length < 4 ? scaledata.Unit.Length : 4;
+                Encoding.Default.GetBytes(scaledata.Unit.Substring(0,len)).CopyTo(buffer, 54);
+            }
+            else
+            {
+                
+                System.BitConverter.GetBytes((UInt32)Utility.TransWeight(scaledata.FixWeight, 1)).CopyTo(buffer, 54);
+            }
+
+            System.BitConverter.GetBytes((UInt16)(scaledata.GroupNo)).CopyTo(buffer, 58);
+
+            int flagL = (int)((int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 1) + ((scaledata.Discount ? 1 : 0) << 5) + ((scaledata.RETRO ? 1 : 0) << 13));
+
+            System.BitConverter.GetBytes((UInt16)flagL).CopyTo(buffer, 60);
+
+            System.BitConverter.GetBytes((UInt16)scaledata.BestDate).CopyTo(buffer, 62);
+
+            System.BitConverter.GetBytes((UInt16)scaledata.SellDate).CopyTo(buffer, 64);
+
+            System.BitConverter.GetBytes((UInt16)scaledata.ETNo).CopyTo(buffer, 66);
+
+            return buffer;
+        }
+
+        public override MTStdDataExchange.Entity.MT_CMD_A001 ConvertData(byte[] scaledata,int size,ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A001> transferParam)
+        {
+            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.DataLength = 68;
+
+            byte[] result;
+            var verifyResult = VerifyData(scaledata, size, out result, ref transferParam);
+            
+            if (verifyResult == VerifyResult.Finished)
+            {
+                transferParam.NextData = null;
+                transferParam.Finished = true;
+                return null;
+            }
+            
+            if (verifyResult != VerifyResult.Success)
+            {
+                //数据没有完成
+                transferParam.Finished = false;
+                return null;
+            }
+
+            MTStdDataExchange.Entity.MT_CMD_A001 command = new MTStdDataExchange.Entity.MT_CMD_A001();
+            command.Price = new PLUPrice[1];
+            command.Price[0] = new PLUPrice();
+            command.PLUName = new PLUDesc[1];
+            command.PLUName[0] = new PLUDesc();
+            command.PrintOut = new PLUPrintOut[0] ;//这段通讯不需要传打印字段到秤中
+            command.LabelNo = new PLULabel[1];
+            command.LabelNo[0] = new PLULabel();
+            command.PLUNo = BitConverter.ToInt32(result, 0);
+            command.ItemNo = Encoding.Default.GetString(result, 4, 13).Trim(new char[]{'\0'});
+            command.PLUName[0].TypeID = PLUDescTypeEnum.Root;
+            command.PLUName[0].TypeValue = Encoding.Default.GetString(result, 17, 28).Trim(new char[] { '\0' });
+            command.Price[0].TypeID = PLUPriceTypeEnum.Price1;
+            command.Price[0].TypeValue = (decimal)BitConverter.ToInt32(result, 46)/(int)Math.Pow(10,Command.DecimalDigits);
+            command.LabelNo[0].TypeID = PLULabelEnum.fixlabel;
+            command.LabelNo[0].TypeValue = (int)result[50];
+            command.TareNo = (int)result[51];
+            command.SANo = (int)BitConverter.ToUInt16(result, 52);
+            command.FixWeight = Utility.TransWeight(BitConverter.ToInt32(result, 54),1);
+            command.GroupNo = (int)BitConverter.ToUInt16(result, 58);
+            UInt16 data = (UInt16)(result[60] & 0x0001)  ;
+            command.PriceMethod = PriceMethodEnum.ByWeight;
+            if (Enum.IsDefined(typeof(PriceMethodEnum), (int)data))
+            {
+                command.PriceMethod = (PriceMethodEnum)data; 
+            } 
+
+            command.ChangePrice = (((result[60] >> 1) & 0x0001) == 1) ? true : false;
+            command.Discount = (((result[60] >> 6) & 0x0001) == 1) ? true : false;
+            command.RETRO = (((BitConverter.ToUInt16(result, 60) >> 13) & 0x0001) == 1) ? true : false;
+            command.BestDate = (int)BitConverter.ToUInt16(result, 62);
+            command.SellDate = (int)BitConverter.ToUInt16(result, 64);
+            command.ETNo = (int)BitConverter.ToUInt16(result, 66);
+
+            transferParam.NextData = new MTStdDataExchange.Entity.MT_CMD_A001();
+            transferParam.NextData.PLUNo = command.PLUNo + 1;
+            transferParam.Finished = false;
+            return command;
+        }
+
+        /// <param name="from">起始序号</param>
+        /// <param name="to">结束序号</param>
+        public override Byte[] Delete(MTStdDataExchange.Entity.MT_CMD_A001 scaledata, int from, int to)
+        {
+            Byte[] buffer = new Byte[12];
+
+            System.BitConverter.GetBytes(scaledata.PLUNo).CopyTo(buffer, 0);
+            System.BitConverter.GetBytes(from).CopyTo(buffer, 4);
+            System.BitConverter.GetBytes(to).CopyTo(buffer, 8);
+
+            return buffer;
+        }
+
+        /// <returns>全部删除的秤指令数据</returns>
+        public override Byte[] DeleteAll()
+        {
+            Byte[] buffer = new Byte[12];
+            buffer.Initialize();//将所有值置为零,删除全部
+            return buffer;
+        }
+    }
+}
