@@ -91,13 +91,13 @@ namespace GarsaVik
             VerifyResult ret = SplitData(newdata, size - p, out head, out data);
             if (ret != VerifyResult.OK)
             {
-                MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + ret.ToString(), MT.Framework.LogManager.LogLevel.DEBUG);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + ret.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Debug);
                 return ret;
             }
 
             if (data.Length < transferParam.DataLength)
             {
-                MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.DataLength.ToString(), MT.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.DataLength.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Warning);
                 return VerifyResult.DataLength;
             }
 
@@ -111,11 +111,11 @@ namespace GarsaVik
 
             if (nControl == -transferParam.FinishChar)
             {
-                MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.Finished.ToString(), MT.Framework.LogManager.LogLevel.DEBUG);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.Finished.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Debug);
                 return VerifyResult.Finished;
             }
 
-            MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.ScaleError.ToString(), MT.Framework.LogManager.LogLevel.DEBUG);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + "Data Verify Result " + VerifyResult.ScaleError.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Debug);
             return VerifyResult.ScaleError;
         }
 
@@ -175,7 +175,7 @@ namespace GarsaVik
             }
             catch (System.Exception ex)
             {
-                MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + ex.Message, ex, MT.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + ex.Message, ex, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                 scaledata = new byte[0];
                 return false;
             }
@@ -220,7 +220,7 @@ namespace GarsaVik
             }
             catch (System.Exception ex)
             {
-                MT.Framework.LogManager.MTLogger.WriteLog(this._logScale + ex.Message, ex, MT.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(this._logScale + ex.Message, ex, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                 header = new ScaleData_Command_Header();
                 recvdata = new byte[0];
                 return VerifyResult.Other;

@@ -12,11 +12,10 @@ using GarsaVik.MT_CMD_A042;
 using GarsaVik.MT_CMD_A029;
 using GarsaVik.MT_CMD_A005;
 using MTStdDataExchange.Entity;
-using MT.Framework.LogManager;
+using PRIRONOR.Framework.LogManager;
 
 namespace GarsaVik
 {
-	using GarsaVik.Properties;
 
 	#region interface
 	internal interface ITransferScaleData

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MT.Framework.LogManager;
+using PRIRONOR.Framework.LogManager;
 using System.Xml;
 using System.IO;
 using System.Resources;

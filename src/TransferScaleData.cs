@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO;
 using System.Reflection;
-using MT.Framework.LogManager;
+using PRIRONOR.Framework.LogManager;
 using MTStdDataExchange.Entity;
 using MTStdDataExchange.DataInput;
 using MTStdDataExchange.DataOutput;

@@ -72,7 +72,7 @@ namespace GarsaVik
                 {
                     _thread.Abort();
                 }
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Dispose", PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Dispose", PRIRONOR.Framework.LogManager.LogLevel.Info);
             }
             catch (Exception)
             {
@@ -83,23 +83,23 @@ namespace GarsaVik
         {
             if (_thread == null) { return; }
             _waitHandle.Reset();
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Suspend", PRIRONOR.Framework.LogManager.LogLevel.INFO);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Suspend", PRIRONOR.Framework.LogManager.LogLevel.Info);
         }
         public void Resume()
         {
             if (_thread == null) { return; }
             _waitHandle.Set();
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Resume", PRIRONOR.Framework.LogManager.LogLevel.INFO);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Resume", PRIRONOR.Framework.LogManager.LogLevel.Info);
         }
         public void Execute()
         {
             if (_thread == null) { return; }
             _thread.Start();
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale+"Execute", PRIRONOR.Framework.LogManager.LogLevel.INFO);
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale ID = " + _scaleInfo.ScaleID.ToString(), PRIRONOR.Framework.LogManager.LogLevel.DEBUG);
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale CommType = " + _scaleInfo.ScaleCommType, PRIRONOR.Framework.LogManager.LogLevel.DEBUG);
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale IP = " + _scaleInfo.NetworkIPAddress.ToString() + ":" + _scaleInfo.NetworkPort, PRIRONOR.Framework.LogManager.LogLevel.INFO);
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale CODName = "+_scaleInfo.CODName, PRIRONOR.Framework.LogManager.LogLevel.INFO);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale+"Execute", PRIRONOR.Framework.LogManager.LogLevel.Info);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale ID = " + _scaleInfo.ScaleID.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Debug);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale CommType = " + _scaleInfo.ScaleCommType, PRIRONOR.Framework.LogManager.LogLevel.Debug);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale IP = " + _scaleInfo.NetworkIPAddress.ToString() + ":" + _scaleInfo.NetworkPort, PRIRONOR.Framework.LogManager.LogLevel.Info);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog("Scale CODName = "+_scaleInfo.CODName, PRIRONOR.Framework.LogManager.LogLevel.Info);
             
         }
 
@@ -150,7 +150,7 @@ namespace GarsaVik
                         }
                         catch (Exception e)
                         {
-                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Ping Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Ping Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                             RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.ProgramError);
                             return;
                         }
@@ -160,7 +160,7 @@ namespace GarsaVik
                         _comm = CommunicationFactory.CreateInstance(_scaleInfo.ScaleCommType);
                         if (_comm == null)
                         {
-                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Comm Instance Error", PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Comm Instance Error", PRIRONOR.Framework.LogManager.LogLevel.Warning);
                             RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.ProgramError);
                             return;
                         }
@@ -190,7 +190,7 @@ namespace GarsaVik
                     }
                     catch (Exception e)
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.OutputError);
                         return;
                     }
@@ -200,7 +200,7 @@ namespace GarsaVik
                 {
                     if (!Directory.Exists(_settings.InputDirectory))
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Input Directory is not exist", PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Input Directory is not exist", PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.DirectoryError);
                         return;
                     }
@@ -231,12 +231,12 @@ namespace GarsaVik
                     }
                     catch (Exception e)
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Input File Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Input File Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.FileError);
                         return;
                     }
                     #endregion
-                    PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Command List = " + commandList.Count.ToString(), PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                    PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Command List = " + commandList.Count.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Info);
 
                     foreach (string id in commandList.Keys)
                     {
@@ -262,7 +262,7 @@ namespace GarsaVik
                     }
                     catch (Exception e)
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         foreach (string id in commandList.Keys)
                         {
                             if (commandList[id].Control == ControlTypeEnum.A || commandList[id].Control == ControlTypeEnum.J)
@@ -281,7 +281,7 @@ namespace GarsaVik
                     _comm = CommunicationFactory.CreateInstance(_scaleInfo.ScaleCommType);
                     if (_comm == null)
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Comm Instance Error", PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Comm Instance Error", PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         foreach (string id in commandList.Keys)
                         {
                             if (commandList[id].Control == ControlTypeEnum.A || commandList[id].Control == ControlTypeEnum.J)
@@ -313,14 +313,14 @@ namespace GarsaVik
                         return;
                     }
                     _scaleInfo.ScaleType = GetScaleType(_scaleInfo);//检测真实的秤型号
-                    PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Scale Type = " + _scaleInfo.ScaleType, PRIRONOR.Framework.LogManager.LogLevel.DEBUG);
+                    PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Scale Type = " + _scaleInfo.ScaleType, PRIRONOR.Framework.LogManager.LogLevel.Debug);
 
 
                     if (!_settings.ScaleTypeList.ContainsKey((ScaleTypeEnum)Enum.Parse(typeof(ScaleTypeEnum), _scaleInfo.ScaleType.ToString())))
                     {
                         _comm.Close();
                         _comm = null;
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "ScaleType Error ", PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "ScaleType Error ", PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         foreach (string id in commandList.Keys)
                         {
                             if (commandList[id].Control == ControlTypeEnum.A || commandList[id].Control == ControlTypeEnum.J)
@@ -350,7 +350,7 @@ namespace GarsaVik
                                                                                                                 _comm}) as ITransferScaleData;
                             if (transferData == null)
                             {
-                                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Command = " + command.CommandID + " Error", PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Command = " + command.CommandID + " Error", PRIRONOR.Framework.LogManager.LogLevel.Warning);
                                 continue;
                             }
                             transferData.TransferComplete += new TransferDataEventHandler.OnTransferComplete(transferData_TransferComplete);
@@ -360,7 +360,7 @@ namespace GarsaVik
                         }
                         catch (Exception ev)
                         {
-                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(ev.Message, ev, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(ev.Message, ev, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         }
                     }
                     _comm.Close();
@@ -378,7 +378,7 @@ namespace GarsaVik
                                 outCommandList.Add(commandList[id]);
                             }
                         }
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output Command List = " + outCommandList.Count.ToString(), PRIRONOR.Framework.LogManager.LogLevel.DEBUG);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output Command List = " + outCommandList.Count.ToString(), PRIRONOR.Framework.LogManager.LogLevel.Debug);
                         if (outCommandList.Count > 0)
                         {
                             string outfile = _settings.OutputDirectory + _scaleInfo.DeviceID + ".xml";
@@ -389,7 +389,7 @@ namespace GarsaVik
                     }
                     catch (Exception e)
                     {
-                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                        PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Output File Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                         RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.OutputError);
                         return;
                     }
@@ -413,7 +413,7 @@ namespace GarsaVik
                     _comm.Close();
                     _comm = null;
                 }
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale+"Program Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale+"Program Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                 RaiseTransferError(this, _scaleInfo, ErrorCodeEnum.ProgramError);
                 return;
             }
@@ -471,7 +471,7 @@ namespace GarsaVik
             }
             catch (Exception e)
             {
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Check Scale Type Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Check Scale Type Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
             }
             return returnValue;
         }
@@ -500,7 +500,7 @@ namespace GarsaVik
             }
             catch (Exception e)
             {
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Check Scale Type Error", e, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Check Scale Type Error", e, PRIRONOR.Framework.LogManager.LogLevel.Warning);
             }
             return returnType;
         }
@@ -513,7 +513,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Command = " + command.CommandID + " Total = " + total.ToString() + " Succeed = " + successed.ToString() + " Failed = " + failed.ToString();
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.DEBUG);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Debug);
                 if (ScaleTransferData != null)
                 {
                     ScaleTransferData(Transferer, scaleInfo, command, total, successed, failed);
@@ -535,7 +535,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Command = " + command.CommandID + " PrepareData";
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Info);
                 if (ScalePrepareData != null)
                 {
                     ScalePrepareData(Transferer, scaleInfo, command);
@@ -557,7 +557,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Command = " + command.CommandID + " Transfer Complete,Total = " + total.ToString() + " Succeed = " + successed.ToString() + ",Failed = " + failed.ToString();
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Info);
                 if (ScaleTransferComplete != null)
                 {
                     ScaleTransferComplete(Transferer, scaleInfo, command, total, successed, failed);
@@ -579,7 +579,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Command = "  + command.CommandID+ " Error=" + errorcode.ToString();
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Warning);
                 if (ScaleTransferError != null)
                 {
                     ScaleTransferError(Transferer, scaleInfo, command, errorcode);
@@ -601,7 +601,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "PrepareData";
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Info);
                 if (PrepareData != null)
                 {
                     PrepareData(Transferer, scaleInfo);
@@ -623,7 +623,7 @@ namespace GarsaVik
                 _waitHandle.WaitOne();
                 _waitHandle.Reset();
                 string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Transfer Complete";
-                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.INFO);
+                PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Info);
                 if (TransferComplete != null)
                 {
                     TransferComplete(Transferer, scaleInfo);
@@ -666,7 +666,7 @@ namespace GarsaVik
             { 
             }
             string logMessage = "Scale (" + scaleInfo.DeviceID + ") " + "Error=" + errorcode.ToString();
-            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.WARN);
+            PRIRONOR.Framework.LogManager.MTLogger.WriteLog(logMessage, PRIRONOR.Framework.LogManager.LogLevel.Warning);
             try
             {
                 if (TransferError != null)

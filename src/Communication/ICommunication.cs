@@ -1,5 +1,4 @@
-using MT.Framework.LogManager;
-using GarsaVik.Properties;
+using PRIRONOR.Framework.LogManager;
 
 using MTStdDataExchange.Entity;
 

@@ -71,7 +71,7 @@ namespace GarsaVik.MT_CMD_A001
             }
             else
             {
-                BitConverter.GetBytes((uint)Utility.TransWeight(scaledata.FixWeight, 1)).CopyTo(retData, 82);
+                BitConverter.GetBytes((uint)Utility.TransWeight((double)scaledata.FixWeight, 1)).CopyTo(retData, 82);
             }
             BitConverter.GetBytes((ushort)scaledata.GroupNo).CopyTo(retData, 86);
 
@@ -128,7 +128,7 @@ namespace GarsaVik.MT_CMD_A001
             rtData.TareNo = databuf[79];
 
             rtData.SANo = BitConverter.ToUInt16(databuf, 80);
-            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 82), 1); 
+            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 82), 1d); 
             rtData.GroupNo = BitConverter.ToUInt16(databuf, 86);
 
             int flags = BitConverter.ToUInt16(databuf, 88);    // 计价方法 记价折扣变价 保价

@@ -75,7 +75,7 @@ namespace GarsaVik.MT_CMD_A001
             else
             {
                 
-                System.BitConverter.GetBytes((UInt32)Utility.TransWeight(scaledata.FixWeight, 1)).CopyTo(buffer, 54);
+                System.BitConverter.GetBytes((UInt32)Utility.TransWeight((double)scaledata.FixWeight, 1)).CopyTo(buffer, 54);
             }
 
             System.BitConverter.GetBytes((UInt16)(scaledata.GroupNo)).CopyTo(buffer, 58);
@@ -108,7 +108,7 @@ namespace GarsaVik.MT_CMD_A001
                 return null;
             }
             
-            if (verifyResult != VerifyResult.Success)
+            if (verifyResult != VerifyResult.OK)
             {
                 //数据没有完成
                 transferParam.Finished = false;
@@ -133,7 +133,7 @@ namespace GarsaVik.MT_CMD_A001
             command.LabelNo[0].TypeValue = (int)result[50];
             command.TareNo = (int)result[51];
             command.SANo = (int)BitConverter.ToUInt16(result, 52);
-            command.FixWeight = Utility.TransWeight(BitConverter.ToInt32(result, 54),1);
+            command.FixWeight = Utility.TransWeight(BitConverter.ToInt32(result, 54),1d);
             command.GroupNo = (int)BitConverter.ToUInt16(result, 58);
             UInt16 data = (UInt16)(result[60] & 0x0001)  ;
             command.PriceMethod = PriceMethodEnum.ByWeight;

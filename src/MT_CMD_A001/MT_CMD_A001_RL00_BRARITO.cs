@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MTStdDataExchange.Entity;
-using MT.Framework.LogManager;
+using PRIRONOR.Framework.LogManager;
 
 namespace GarsaVik.MT_CMD_A001
 {
@@ -82,7 +82,7 @@ namespace GarsaVik.MT_CMD_A001
             }
             else
             {
-                BitConverter.GetBytes((uint)Utility.TransWeight(scaledata.FixWeight, 1)).CopyTo(retData, 54);
+                BitConverter.GetBytes((uint)Utility.TransWeight((double)scaledata.FixWeight, 1)).CopyTo(retData, 54);
             }
             BitConverter.GetBytes((ushort)scaledata.GroupNo).CopyTo(retData, 58); 
             int flags = (int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 1) + ((scaledata.Discount ? 1 : 0) << 5) + ((scaledata.RETRO ? 1 : 0) << 13);
@@ -184,7 +184,7 @@ namespace GarsaVik.MT_CMD_A001
             rtData.TareNo = databuf[51];
 
             rtData.SANo = BitConverter.ToUInt16(databuf, 52);
-            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 54), 1); 
+            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 54), 1d); 
             rtData.GroupNo = BitConverter.ToUInt16(databuf, 58);
 
             int flags = BitConverter.ToUInt16(databuf, 60);    // 计价方法 记价折扣变价 保价

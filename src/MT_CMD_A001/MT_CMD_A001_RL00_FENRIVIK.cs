@@ -124,7 +124,7 @@ namespace GarsaVik.MT_CMD_A001
                 transferParam.Finished = true;
                 return null;
             }
-            if (result != VerifyResult.Success)
+            if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A001
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A001_RL00_RALDAVAN : AbstractConvertScaleData<MT_CMD_A001>
     {
         public MT_CMD_A001_RL00_RALDAVAN(MTStdScaleInfo scaleInfo, MTStdCommand command)
@@ -122,7 +124,7 @@ namespace GarsaVik.MT_CMD_A001
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -126,7 +126,7 @@ namespace GarsaVik.MT_CMD_A001
                 transferParam.Finished = true;
                 return null;
             }
-            if (res != VerifyResult.Success)
+            if (res != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -5,6 +5,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A001
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// Summary description for MT_CMD_A001_torvaTor.
     /// </summary>

@@ -50,7 +50,7 @@ namespace GarsaVik.MT_CMD_A001
                     BitConverter.GetBytes((int)(price.TypeValue * (int)Math.Pow(10, Command.DecimalDigits))).CopyTo(retData, 52);
                 }
             }
-            BitConverter.GetBytes((uint)Utility.TransWeight(scaledata.FixWeight, 10)).CopyTo(retData, 56);
+            BitConverter.GetBytes((uint)Utility.TransWeight((double)scaledata.FixWeight, 10)).CopyTo(retData, 56);
             BitConverter.GetBytes((ushort)scaledata.ByCount).CopyTo(retData, 60);
             BitConverter.GetBytes((ushort)scaledata.GroupNo).CopyTo(retData, 62);
             BitConverter.GetBytes((ushort)scaledata.BestDate).CopyTo(retData, 64);
@@ -111,7 +111,7 @@ namespace GarsaVik.MT_CMD_A001
             rtData.PLUName[0].TypeValue = Encoding.Unicode.GetString(databuf, 20, 32).Trim('\0');
             rtData.Price[0].TypeID = PLUPriceTypeEnum.Cashier;
             rtData.Price[0].TypeValue = (decimal)BitConverter.ToInt32(databuf, 52) / (decimal)Math.Pow(10, Command.DecimalDigits); 
-            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 56), 10);
+            rtData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(databuf, 56), 10d);
             rtData.ByCount = BitConverter.ToUInt16(databuf, 60);
             rtData.GroupNo = BitConverter.ToUInt16(databuf, 62);
             rtData.BestDate = BitConverter.ToUInt16(databuf, 64);

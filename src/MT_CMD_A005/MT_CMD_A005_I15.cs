@@ -35,7 +35,7 @@ namespace GarsaVik.MT_CMD_A005
                 transferParam.Finished = true;
                 return null;
             }
-            if (VerifyResult.Success != result)
+            if (VerifyResult.OK != result)
             {
                 transferParam.Finished = false;
                 return null;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using GarsaVik.Communication;
-using GarsaVik.Properties;
 
 namespace GarsaVik.MT_CMD_A005
 {
@@ -41,7 +40,7 @@ namespace GarsaVik.MT_CMD_A005
 				transferParam.Finished = true;
 				return null;
 			}
-			else if( iResult != VerifyResult.Succeed )
+			else if( iResult != VerifyResult.OK )
 			{
 				transferParam.Finished = false;
 				return null;

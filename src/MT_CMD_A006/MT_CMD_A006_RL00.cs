@@ -46,7 +46,7 @@ namespace GarsaVik.MT_CMD_A006
                 transferParam.Finished = true;
                 return null;
             }
-            if (result != VerifyResult.Success)
+            if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -6,6 +6,8 @@ using MTStdDataExchange.Common;
 
 namespace GarsaVik.MT_CMD_A006
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// B-Pro广告语
     /// </summary>

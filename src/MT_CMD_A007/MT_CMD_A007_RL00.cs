@@ -61,7 +61,7 @@ namespace GarsaVik.MT_CMD_A007
                 transferParam.Finished = true;
                 return null;
             }
-            if (res != VerifyResult.Success)
+            if (res != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -7,6 +7,8 @@ using MTStdDataExchange.Common;
 
 namespace GarsaVik.MT_CMD_A011
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// I15店铺信息
     /// </summary>

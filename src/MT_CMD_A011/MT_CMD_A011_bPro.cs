@@ -5,6 +5,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A011
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A011_bPro : AbstractConvertScaleData<MT_CMD_A011>
     {
         private string strEnter = Encoding.Default.GetString(new byte[] { 0x0A });

@@ -6,6 +6,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A011
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A011_torvaTor : AbstractConvertScaleData<MT_CMD_A011>
     {
         string strEnter = System.Text.Encoding.Default.GetString(new byte[1] { 0x0a });
@@ -46,7 +48,7 @@ namespace GarsaVik.MT_CMD_A011
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

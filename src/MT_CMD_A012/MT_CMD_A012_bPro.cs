@@ -63,7 +63,7 @@ namespace GarsaVik.MT_CMD_A012
                 return null;
             }
 
-            if (validResult != VerifyResult.Good)
+            if (validResult != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -4,6 +4,8 @@ using MTStdDataExchange.Common;
 
 namespace GarsaVik.MT_CMD_A013
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A013_I15 : AbstractConvertScaleData<MT_CMD_A013>
     {
         public MT_CMD_A013_I15(MTStdScaleInfo scaleInfo, MTStdCommand command)

@@ -4,6 +4,8 @@ using MTStdDataExchange.Common;
 
 namespace GarsaVik.MT_CMD_A013
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// RL00对时
     /// </summary>

@@ -42,7 +42,7 @@ namespace GarsaVik.MT_CMD_A014
                 return null;
             }
             
-            if (verifyResult != VerifyResult.Success)
+            if (verifyResult != VerifyResult.OK)
             {
                 //数据没有完成
                 transferParam.Finished = false;

@@ -8,6 +8,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A014
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A014_bPro : AbstractConvertScaleData<MT_CMD_A014>
     {
         public MT_CMD_A014_bPro(MTStdScaleInfo scaleInfo, MTStdCommand command)
@@ -55,7 +57,7 @@ namespace GarsaVik.MT_CMD_A014
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

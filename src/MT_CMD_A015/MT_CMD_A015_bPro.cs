@@ -43,9 +43,9 @@ namespace GarsaVik.MT_CMD_A015
                     transferParam.NextData = null;
                     transferParam.Finished = true;
                     return null;
-                case VerifyResult.Success:
+                case VerifyResult.OK:
                     break;
-                case VerifyResult.BreakError:
+                case VerifyResult.Other:
                 default:
                     transferParam.Finished = false;
                     return null;

@@ -6,6 +6,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A016
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A016_bPro : AbstractConvertScaleData<MT_CMD_A016>
     {
         public MT_CMD_A016_bPro(MTStdScaleInfo scaleInfo, MTStdCommand command) : base(scaleInfo, command) { }
@@ -34,7 +36,7 @@ namespace GarsaVik.MT_CMD_A016
             {
                 transferParam.NextData = null; transferParam.Finished = true; return null;
             }
-            else if (result != VerifyResult.Right)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false; return null;
             }

@@ -6,6 +6,8 @@ using MTStdDataExchange.Common;
 
 namespace GarsaVik.MT_CMD_A018
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// B-Pro销售统计表
     /// </summary>

@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A019
 { 
+	using MTStdDataExchange.Entity;
+
 	/// <summary>
 	/// Summary description for MT_CMD_A019_RL00_ElraNia.
 	/// </summary>

@@ -8,6 +8,8 @@ using System.Globalization;
 
 namespace GarsaVik.MT_CMD_A019
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// 销售数据
     /// </summary>

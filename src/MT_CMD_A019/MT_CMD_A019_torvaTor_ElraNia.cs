@@ -38,7 +38,7 @@ namespace GarsaVik.MT_CMD_A019
                 transferParam.Finished = true;
                 return null;
             }
-            if (result != VerifyResult.Success)
+            if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

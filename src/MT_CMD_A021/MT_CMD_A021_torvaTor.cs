@@ -6,6 +6,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A021
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A021_torvaTor : AbstractConvertScaleData<MT_CMD_A021>
     {
         public MT_CMD_A021_torvaTor(MTStdScaleInfo scaleInfo, MTStdCommand command) : base(scaleInfo, command) { }

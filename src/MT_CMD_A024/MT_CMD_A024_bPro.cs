@@ -62,7 +62,7 @@ namespace GarsaVik.MT_CMD_A024
                 return null;
             }
 
-            if (validResult != VerifyResult.Good)
+            if (validResult != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

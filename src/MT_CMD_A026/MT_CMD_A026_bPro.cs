@@ -5,6 +5,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A026
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A026_bPro : AbstractConvertScaleData<MT_CMD_A026>
     {
         public MT_CMD_A026_bPro(MTStdScaleInfo scaleInfo, MTStdCommand command)
@@ -40,7 +42,7 @@ namespace GarsaVik.MT_CMD_A026
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

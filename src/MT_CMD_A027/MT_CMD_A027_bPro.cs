@@ -36,9 +36,9 @@ namespace GarsaVik.MT_CMD_A027
                     transferParam.NextData = null;
                     transferParam.Finished = true;
                     return null;
-                case VerifyResult.Success:
+                case VerifyResult.OK:
                     break;
-                case VerifyResult.BreakError:
+                case VerifyResult.Other:
                 default:
                     transferParam.Finished = false;
                     return null;

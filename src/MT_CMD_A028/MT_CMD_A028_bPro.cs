@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A028
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A028_bPro : AbstractConvertScaleData<MT_CMD_A028>
     {
         public MT_CMD_A028_bPro(MTStdScaleInfo scaleInfo, MTStdCommand command) : base(scaleInfo, command) { }

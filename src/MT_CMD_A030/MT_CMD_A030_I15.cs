@@ -63,7 +63,7 @@ namespace GarsaVik.MT_CMD_A030
                 return null;
             }
             
-            if (verifyResult != VerifyResult.Success)
+            if (verifyResult != VerifyResult.OK)
             {
                 //数据没有完成
                 transferParam.Finished = false;

@@ -6,6 +6,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A033
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A033_RL00 : AbstractConvertScaleData<MT_CMD_A033>
     {
         public MT_CMD_A033_RL00(MTStdScaleInfo scaleInfo, MTStdCommand command)
@@ -41,7 +43,7 @@ namespace GarsaVik.MT_CMD_A033
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -4,6 +4,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A035
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A035_bPro : AbstractConvertScaleData<MT_CMD_A035>
     {
         private string strEnter = Encoding.Default.GetString(new byte[] { 0x0A });

@@ -38,7 +38,7 @@ namespace GarsaVik.MT_CMD_A036
                 transferParam.Finished = true;
                 return null;
             }
-            if (validResult != VerifyResult.Good)
+            if (validResult != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using GarsaVik.Communication;
-using GarsaVik.Properties;
 
 using GarsaVik.MT_CMD_A009;
 using GarsaVik.MT_CMD_A008;

@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A045
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_A045_RL00 : AbstractConvertScaleData<MT_CMD_A045>
     {
         public MT_CMD_A045_RL00(MTStdScaleInfo scaleInfo, MTStdCommand command)
@@ -50,7 +52,7 @@ namespace GarsaVik.MT_CMD_A045
                 transferParam.Finished = true;
                 return null;
             }
-            else if (result != VerifyResult.Success)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

@@ -3,6 +3,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A047
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// Summary description for MT_CMD_A047_I15.
     /// </summary>

@@ -4,6 +4,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A048
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// Summary description for MT_CMD_A048_torvaTor.
     /// </summary>

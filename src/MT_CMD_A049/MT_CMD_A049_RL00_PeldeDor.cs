@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A049
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// 计价配料名称及属性转换类
     /// RL00 计价称
@@ -45,7 +47,7 @@ namespace GarsaVik.MT_CMD_A049
             {
                 transferParam.NextData = null; transferParam.Finished = true; return null;
             }
-            else if (result != VerifyResult.Right)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false; return null;
             }

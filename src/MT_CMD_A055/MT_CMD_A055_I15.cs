@@ -4,6 +4,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_A055
 {
+    using MTStdDataExchange.Entity;
+
     class MT_CMD_A055_I15 : AbstractConvertScaleData<MT_CMD_A055>
     {
         public MT_CMD_A055_I15(MTStdScaleInfo scaleInfo, MTStdCommand command)

@@ -104,7 +104,7 @@ namespace GarsaVik.MT_CMD_C001
                 return null;
             }
 
-            if (validResult != VerifyResult.Good)
+            if (validResult != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

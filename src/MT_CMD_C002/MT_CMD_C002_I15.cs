@@ -40,7 +40,7 @@ namespace GarsaVik.MT_CMD_C002
                 transferParam.Finished = true;
                 return null;
             }
-            if (result != VerifyResult.Success)
+            if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false;
                 return null;

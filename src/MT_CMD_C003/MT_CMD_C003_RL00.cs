@@ -38,7 +38,7 @@ namespace GarsaVik.MT_CMD_C003
                 transferParam.Finished = true;
                 return null;
             }
-            if (VerifyResult.Success != result)
+            if (VerifyResult.OK != result)
             {
                 transferParam.Finished = false;
                 return null;

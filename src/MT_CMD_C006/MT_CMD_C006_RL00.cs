@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using GarsaVik.Communication;
-using GarsaVik.Properties;
 
 namespace GarsaVik.MT_CMD_C006
 {

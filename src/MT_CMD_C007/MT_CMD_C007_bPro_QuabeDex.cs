@@ -35,7 +35,7 @@ namespace GarsaVik.MT_CMD_C007
             count = (sourceArray.Length < 20) ? sourceArray.Length : 20;
             Array.Copy(sourceArray, 0, dst, 0x1c - count, count);
             Array.Copy(sourceArray, 0, dst, 0x42 - count, count);
-            BitConverter.GetBytes((uint) Utility.TransWeight(scaledata.Weight, 1L)).CopyTo(dst, 0x24);
+            BitConverter.GetBytes((uint) Utility.TransWeight((double)scaledata.Weight, 1L)).CopyTo(dst, 0x24);
             dst[0x28] = (byte) (scaledata.GenerateTime.Year % 100);
             dst[0x29] = (byte) scaledata.GenerateTime.Month;
             dst[0x2a] = (byte) scaledata.GenerateTime.Day;

@@ -7,6 +7,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_C007
 {
+    using MTStdDataExchange.Entity;
+
     internal class MT_CMD_C007_torvaTor_AlroLin : AbstractConvertScaleData<MT_CMD_C007>
     {
         public MT_CMD_C007_torvaTor_AlroLin(MTStdScaleInfo scaleInfo, MTStdCommand command)

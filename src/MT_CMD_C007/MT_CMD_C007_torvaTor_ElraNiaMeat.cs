@@ -4,7 +4,6 @@ using System.Text;
 using System.Globalization;
 
 using GarsaVik.Communication;
-using GarsaVik.Properties;
 
 namespace GarsaVik.MT_CMD_C007
 {
@@ -32,8 +31,8 @@ namespace GarsaVik.MT_CMD_C007
 			datasend[29] = (byte)(scaledata.GenerateTime.Year % 100);
 			datasend[30] = (byte)scaledata.GenerateTime.Month;
 			datasend[31] = (byte)scaledata.GenerateTime.Day;
-			BitConverter.GetBytes( (uint)Utility.TransWeight( scaledata.Weight, 10 ) ).CopyTo( datasend, 4 );	      //重量(单位0.1kg)
-			BitConverter.GetBytes( (uint)Utility.TransWeight( scaledata.SaleWeight, 10 ) ).CopyTo( datasend, 32 );        //销售重量(单位0.1kg)
+			BitConverter.GetBytes( (uint)Utility.TransWeight( (double)scaledata.Weight, 10 ) ).CopyTo( datasend, 4 );	      //重量(单位0.1kg)
+			BitConverter.GetBytes( (uint)Utility.TransWeight( (double)scaledata.SaleWeight, 10 ) ).CopyTo( datasend, 32 );        //销售重量(单位0.1kg)
 			return datasend;
 		}
 
@@ -50,7 +49,7 @@ namespace GarsaVik.MT_CMD_C007
 				transferParam.Finished = true;
 				return null;
 			}
-			else if( iResult != VerifyResult.Succeed )
+			else if( iResult != VerifyResult.OK )
 			{
 				transferParam.Finished = false;
 				return null;

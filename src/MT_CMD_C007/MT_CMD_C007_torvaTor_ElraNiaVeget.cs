@@ -8,6 +8,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_C007
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// 电子秤本地溯源码
     /// 蔬菜专用秤
@@ -50,7 +52,7 @@ namespace GarsaVik.MT_CMD_C007
             {
                 transferParam.NextData = null; transferParam.Finished = true; return null;
             }
-            else if (result != VerifyResult.Right)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false; return null;
             }
@@ -95,7 +97,7 @@ namespace GarsaVik.MT_CMD_C007
             {
                 transferParam.NextData = null; transferParam.Finished = true; return false;
             }
-            else if (result != VerifyResult.Right)
+            else if (result != VerifyResult.OK)
             {
                 transferParam.Finished = false; return false;
             }

@@ -21,7 +21,7 @@ namespace GarsaVik.MT_CMD_C007
                 return dst;
             }
             BitConverter.GetBytes(scaledata.ID).CopyTo(dst, 0);
-            BitConverter.GetBytes((uint) Utility.TransWeight(scaledata.Weight, 10L)).CopyTo(dst, 4);
+            BitConverter.GetBytes((uint) Utility.TransWeight((double)scaledata.Weight, 10L)).CopyTo(dst, 4);
             dst[8] = (byte) scaledata.GenerateTime.Day;
             dst[9] = (byte) scaledata.GenerateTime.Month;
             dst[10] = (byte) (scaledata.GenerateTime.Year % 100);
@@ -43,7 +43,7 @@ namespace GarsaVik.MT_CMD_C007
                 transferParam.Finished = true;
                 return null;
             }
-            if (VerifyResult.Success != verifyResult)
+            if (VerifyResult.OK != verifyResult)
             {
                 transferParam.Finished = false;
                 return null;

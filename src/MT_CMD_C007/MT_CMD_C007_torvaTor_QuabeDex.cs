@@ -5,6 +5,8 @@ using MTStdDataExchange.Entity;
 
 namespace GarsaVik.MT_CMD_C007
 {
+    using MTStdDataExchange.Entity;
+
     /// <summary>
     /// 包装机
     /// </summary>
