@@ -72,7 +72,7 @@ namespace GarsaVik.MT_CMD_A030
 
 
             MTStdDataExchange.Entity.MT_CMD_A030 command = new MTStdDataExchange.Entity.MT_CMD_A030();
-
+            scaledata = result;
             command.MagicID = Convert.ToInt32(BitConverter.ToInt32(scaledata, 0));
             command.ProductID = Convert.ToInt32(BitConverter.ToInt32(scaledata, 4));
             command.PileRate = Convert.ToInt32(scaledata[8]);
