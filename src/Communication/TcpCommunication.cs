@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 
 using MTStdDataExchange.Entity;
@@ -32,12 +33,11 @@ namespace GarsaVik.Communication
 					return false;
 				}
 				_client.EndConnect( ar );
-				_client.ReceiveTimeout = RecvTimeout;
 				_stream = _client.GetStream();
 				Connected = true;
 				return true;
 			}
-			catch (Exception)
+			catch (SocketException)
 			{
 				Close();
 				return false;
@@ -71,12 +71,23 @@ namespace GarsaVik.Communication
 					{
 						break;
 					}
-					int n = _stream.Read( block, 0, block.Length );
+					// 在等待句柄上等待而不是阻塞在 Read 中: 超时关闭连接, 线程仍可被 Abort
+					IAsyncResult ar = _stream.BeginRead( block, 0, block.Length, null, null );
+					if (!ar.AsyncWaitHandle.WaitOne( RecvTimeout ))
+					{
+						Close();
+						return false;
+					}
+					int n = _stream.EndRead( ar );
 					if (n <= 0) { return false; }
 					for (int i = 0; i < n; i++) { buf.Add( block[i] ); }
 				}
 			}
-			catch (Exception)
+			catch (IOException)
+			{
+				return false;
+			}
+			catch (ObjectDisposedException)
 			{
 				return false;
 			}

@@ -175,6 +175,6 @@ namespace MTStdDataExchange.Entity
 
     public enum PromPartEnum
     {
-        Part1 = 1, Part2 = 2, Part3 = 3, Part4 = 4, Part5 = 5
+        Part0 = 0, Part1 = 1, Part2 = 2, Part3 = 3, Part4 = 4, Part5 = 5
     }
 }
