@@ -50,6 +50,7 @@ namespace GarsaVik.MT_CMD_A014
             }
 
             MTStdDataExchange.Entity.MT_CMD_A014 command = new MTStdDataExchange.Entity.MT_CMD_A014();
+            scaledata = result;
             command.Barcodeno = (int)scaledata[0];
             command.Barcodetype = (int)scaledata[1];
             command.Barcodeformat = Encoding.Default.GetString(result, 2, 18);

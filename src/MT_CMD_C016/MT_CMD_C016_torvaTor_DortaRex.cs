@@ -63,7 +63,7 @@ namespace GarsaVik.MT_CMD_C016
             }
 
             MTStdDataExchange.Entity.MT_CMD_C016 recvData = new MTStdDataExchange.Entity.MT_CMD_C016();
-
+            scaledata = byts;
             if (System.BitConverter.ToInt16(scaledata, 0) == 1)
             {
                 recvData.FlowNo = System.BitConverter.ToInt32(scaledata, 4);
