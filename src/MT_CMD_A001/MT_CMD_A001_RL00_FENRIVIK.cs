@@ -176,7 +176,7 @@ namespace GarsaVik.MT_CMD_A001
             retData.ETNo = BitConverter.ToInt32(bodyBytes, 78);
             //二级菜单
             retData.PLUName[1].TypeID = PLUDescTypeEnum.MenuLevel2;
-            retData.PLUName[1].TypeValue = Encoding.Default.GetString(bodyBytes, 82, 40).Trim(new char[] { '\0' });
+            retData.PLUName[1].TypeValue = Encoding.Default.GetString(bodyBytes, 82, 38).Trim(new char[] { '\0' });
 
             transferParam.NextData = new MT_CMD_A001();
             transferParam.NextData.PLUNo = retData.PLUNo + 1;
