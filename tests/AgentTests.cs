@@ -1,0 +1,317 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using MTStdDataExchange.Entity;
+using GarsaVik;
+using Xunit;
+
+namespace ScaleAgentTests
+{
+    /// <summary>The agent as a host runs it: ScaleList, command files, data files, stand-ins over TCP.</summary>
+    public class AgentTests
+    {
+        static MT_CMD_A001 Plu(int no, string name, decimal price)
+        {
+            return new MT_CMD_A001
+            {
+                PLUNo = no, ItemNo = "20" + no, BestDate = no,
+                PLUName = new[] { new PLUDesc { TypeID = PLUDescTypeEnum.CN, TypeValue = name }, new PLUDesc { TypeID = PLUDescTypeEnum.Commodity, TypeValue = name } },
+                Price = new[] { new PLUPrice { TypeID = PLUPriceTypeEnum.Unit1, TypeValue = price }, new PLUPrice { TypeID = PLUPriceTypeEnum.UnitPrice, TypeValue = price } }
+            };
+        }
+
+        static MTStdCommand Cmd(string id, ControlTypeEnum control, string guid)
+        {
+            return AgentRun.Command(id, "MT_CMD_A001", control, guid);
+        }
+
+        /// <summary>A listener that takes connections and never answers: a scale that hangs.</summary>
+        static TcpListener Silent()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            return l;
+        }
+
+        static int Port(TcpListener l)
+        {
+            return ((IPEndPoint)l.LocalEndpoint).Port;
+        }
+
+        static void WaitFor(Func<bool> done, int seconds = 30, AgentRun run = null)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < end, "timed out" + (run == null ? "" : ": " + string.Join("\n", run.Events)));
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void RunDownloadsAndUploadsOnTwoModelsAndChecksAScaleWithoutCommands()
+        {
+            using (Sim bpro = new Sim("bPro"))
+            using (Sim torva = new Sim("torvaTor"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", bpro.Port, ScaleTypeEnum.bPro);
+                run.Scale("S2", torva.Port, ScaleTypeEnum.torvaTor);
+                run.Scale("S3", bpro.Port, ScaleTypeEnum.bPro);
+                run.Data("PLU", Plu(1, "Apple", 12.5m), Plu(2, "Pear", 8.9m));
+                foreach (string s in new[] { "S1", "S2" })
+                {
+                    run.Data("ASK" + s, new MT_CMD_A001());
+                    run.Commands(s, Cmd("DOWN", ControlTypeEnum.Update, "PLU"), Cmd("UP", ControlTypeEnum.All, "ASK" + s));
+                }
+                run.Run();
+
+                Assert.True(run.Result, string.Join("\n", run.Events));
+                Assert.Equal(1, run.Events.Count(e => e == "TransferComplete"));
+                foreach (string s in new[] { "S1", "S2" })
+                {
+                    Assert.Contains("Complete " + s + " DOWN 2/2/0", run.Events);
+                    Assert.Contains("Complete " + s + " UP 0/2/0", run.Events);
+                }
+                Assert.Contains("Complete S3 MT_CMD_A050_Check 1/1/0", run.Events);
+                foreach (string s in new[] { "S1", "S2" })
+                {
+                    MT_CMD_A001[] up = run.Read<MT_CMD_A001>("ASK" + s);
+                    Assert.Equal(new[] { 1, 2 }, up.Select(p => p.PLUNo));
+                    Assert.Equal(new[] { 12.5m, 8.9m }, up.Select(p => p.Price[0].TypeValue));
+                    Assert.Equal(new[] { "Apple", "Pear" }, up.Select(p => p.PLUName[0].TypeValue));
+                }
+                Assert.Equal(new[] { "S1", "S2", "S3" }, MTStdDataExchange.DataInput.MTCommonDataInput
+                    .ScaleInfoInput(Path.Combine(run.Output, "ScaleList.xml")).Items.Select(s => s.DeviceID).OrderBy(s => s));
+                // the answer lists the commands that have an output file: the upload
+                Assert.Equal(new[] { "UP" }, MTStdDataExchange.DataInput.MTCommonDataInput
+                    .CommandInput(Path.Combine(run.Output, "S1.xml")).Items.Select(c => c.CommandID));
+            }
+        }
+
+        [Fact]
+        public void ProgressWindowShowsTheRunAndClosesByItself()
+        {
+            using (Sim sim = new Sim("torvaTor"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", sim.Port, ScaleTypeEnum.torvaTor);
+                run.Data("PLU", Plu(1, "Apple", 12.5m));
+                run.Commands("S1", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                ScaleAgent agent = run.Agent();
+                Thread host = new Thread(() => agent.Run(Path.Combine(run.Input, "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), true, true));
+                host.Start();
+                Assert.True(host.Join(30000), "the window did not close by itself");
+                Assert.True(agent.GetResult());
+                Assert.Contains("Complete S1 DOWN 1/1/0", run.Events);
+                Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f is FrmProgress));
+            }
+        }
+
+        [Fact]
+        public void StopInTheWindowStopsAHangingTransfer()
+        {
+            TcpListener silent = Silent();
+            try
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", Port(silent), ScaleTypeEnum.bPro);
+                run.Data("PLU", Plu(1, "Apple", 12.5m));
+                run.Scale("S2", Port(silent), ScaleTypeEnum.bPro);
+                run.Commands("S1", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                run.Commands("S2", Cmd("CLEAR", ControlTypeEnum.DeleteAll, ""));
+                ScaleAgent agent = run.Agent();
+                agent.Run(Path.Combine(run.Input, "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), true, false);
+
+                Form form = null;
+                WaitFor(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is FrmProgress)) != null);
+                string[] rows = null;
+                WaitFor(() =>
+                {
+                    rows = (string[])form.Invoke((Func<string[]>)(() => form.Controls.OfType<CustomListView>().Single().Items
+                        .Cast<ListViewItem>().Select(i => i.SubItems[0].Text + " " + i.SubItems[1].Text).ToArray()));
+                    return rows.Length == 2;
+                });
+                Assert.Equal(new[] { "S1 DOWN", "S2 CLEAR" }, rows.OrderBy(r => r));
+
+                form.Invoke((Action)(() => form.Controls.OfType<Button>().Single(b => b.Text == "Stop").PerformClick()));
+                WaitFor(() => run.Has("TransferComplete"), 10, run);
+                Assert.False(agent.GetResult());
+                WaitFor(() => form.IsDisposed || !form.Visible, 10);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        static bool Ended(AgentRun run, string device)
+        {
+            lock (run.Events) return run.Events.Any(e => e.StartsWith("Error " + device + " ") || e.StartsWith("Complete " + device + " "));
+        }
+
+        [Fact]
+        public void StopOfOneScaleThenOfAllEndsHangingTransfers()
+        {
+            TcpListener one = Silent(), two = Silent();
+            try
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", Port(one), ScaleTypeEnum.bPro);
+                run.Scale("S2", Port(two), ScaleTypeEnum.bPro);
+                run.Data("PLU", Plu(1, "Apple", 12.5m));
+                run.Commands("S1", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                run.Commands("S2", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                ScaleAgent agent = run.Agent();
+                agent.Run(Path.Combine(run.Input, "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), false, false);
+                WaitFor(() => run.Has("Prepare S1 DOWN") && run.Has("Prepare S2 DOWN"));
+                Thread.Sleep(500);
+
+                // a stopped scale ends at once (its thread is aborted), long before its retries would run out
+                agent.Stop("1");
+                WaitFor(() => Ended(run, "S1"), 10, run);
+                Assert.False(Ended(run, "S2"));
+                Assert.False(run.Has("TransferComplete"));
+
+                agent.Stop();
+                WaitFor(() => run.Has("TransferComplete"), 10, run);
+                Assert.True(Ended(run, "S2"));
+                Assert.False(agent.GetResult());
+                // the data of an interrupted download goes back to the host
+                Assert.True(File.Exists(Path.Combine(run.Output, "PLU.xml")));
+            }
+            finally
+            {
+                one.Stop();
+                two.Stop();
+            }
+        }
+
+        [Fact]
+        public void DefaultPathRunsUseTheDataFolderBesideTheAssembly()
+        {
+            string data = Path.Combine(Path.GetDirectoryName(typeof(ScaleAgent).Assembly.Location), "Data");
+            Directory.CreateDirectory(Path.Combine(data, "Input"));
+            try
+            {
+                using (Sim sim = new Sim("I15"))
+                {
+                    AgentRun run = new AgentRun();
+                    run.Scale("S1", sim.Port, ScaleTypeEnum.I15);
+                    MTStdDataExchange.DataOutput.MTCommonDataOutput.ScaleInfoOutput(Path.Combine(data, "Input", "ScaleList.xml"), new MT_SCALE_ALL { Items = run.Scales.ToArray() });
+
+                    ScaleAgent blocking = run.Agent();
+                    blocking.Run(false, true);
+                    Assert.True(blocking.GetResult());
+                    Assert.True(File.Exists(Path.Combine(data, "Output", "S1.xml")));
+
+                    File.Delete(Path.Combine(data, "Output", "S1.xml"));
+                    ScaleAgent background = run.Agent();
+                    background.Run();
+                    WaitFor(() => run.Events.Count(e => e == "TransferComplete") == 2);
+                    Assert.True(background.GetResult());
+                    Assert.True(File.Exists(Path.Combine(data, "Output", "S1.xml")));
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
+        [Fact]
+        public void ScalesWithoutCommandsAreCheckedByTcpOrPing()
+        {
+            using (Sim sim = new Sim("RL00"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("UP", sim.Port, ScaleTypeEnum.RL00);
+                run.Scale("DOWN", Sim.FreePort(), ScaleTypeEnum.RL00);
+                run.Scale("NET", 0, ScaleTypeEnum.NetDevice);
+                run.Run();
+
+                Assert.Contains("Complete UP MT_CMD_A050_Check 1/1/0", run.Events);
+                Assert.Contains("Complete DOWN MT_CMD_A050_Check 1/0/1", run.Events);
+                Assert.Contains("Complete NET MT_CMD_A050_Check 1/1/0", run.Events);
+                Assert.False(run.Result);
+                foreach (string device in new[] { "UP", "DOWN", "NET" })
+                {
+                    MTStdCommand check = MTStdDataExchange.DataInput.MTCommonDataInput.CommandInput(Path.Combine(run.Output, device + ".xml")).Items.Single();
+                    MT_CMD_A050 result = run.Read<MT_CMD_A050>(check.MTDataGuid).Single();
+                    Assert.Equal(device == "DOWN" ? "TimedOut" : "Success", result.OtherInfo);
+                    Assert.Equal(run.Scales.Single(s => s.DeviceID == device).ScaleID, result.ScaleNo);
+                }
+            }
+        }
+
+        [Fact]
+        public void MissingInputFolderIsADirectoryError()
+        {
+            AgentRun run = new AgentRun();
+            ScaleAgent agent = run.Agent();
+            agent.Run(Path.Combine(run.Input, "missing", "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), false, true);
+            Assert.Equal(new[] { "TransferError DirectoryError" }, run.Events);
+            Assert.False(agent.GetResult());
+        }
+
+        [Fact]
+        public void ScaleErrorsEndTheirScaleAndHandTheDataBack()
+        {
+            using (Sim net = new Sim("NetDevice"))
+            using (Sim bpro = new Sim("bPro"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("CLOSED", Sim.FreePort(), ScaleTypeEnum.bPro);
+                run.Scale("UNLISTED", net.Port, ScaleTypeEnum.NetDevice);
+                run.Scale("NOFILE", bpro.Port, ScaleTypeEnum.bPro);
+                run.Data("PLU", Plu(1, "Apple", 12.5m));
+                run.Commands("CLOSED", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                run.Commands("UNLISTED", Cmd("DOWN", ControlTypeEnum.ClearAndUpdate, "PLU"));
+                run.Commands("NOFILE", Cmd("DOWN", ControlTypeEnum.Update, "MISSING"));
+                DateTime start = DateTime.Now;
+                run.Run();
+
+                Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(10));
+                Assert.Contains("Error CLOSED ALL ConnectError", run.Events);
+                Assert.Contains("Error UNLISTED ALL ScaleTypeError", run.Events);
+                Assert.Contains("Error NOFILE DOWN FileError", run.Events);
+                Assert.False(run.Result);
+                Assert.Equal(1, run.Read<MT_CMD_A001>("PLU").Single().PLUNo);
+                Assert.DoesNotContain(net.Lines, l => l.Contains("A001"));
+            }
+        }
+
+        [Fact]
+        public void DeleteDeleteAllAndClearAndUpdateChangeWhatTheScaleHolds()
+        {
+            using (Sim sim = new Sim("bPro"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", sim.Port, ScaleTypeEnum.bPro);
+                run.Data("PLU", Plu(1, "Apple", 1m), Plu(2, "Pear", 2m), Plu(3, "Plum", 3m));
+                run.Data("PEAR", Plu(2, "Pear", 2m));
+                run.Data("NEW", Plu(7, "Kiwi", 7m));
+                run.Data("ASK1", new MT_CMD_A001());
+                run.Data("ASK2", new MT_CMD_A001());
+                run.Data("ASK3", new MT_CMD_A001());
+                MTStdCommand clear = Cmd("CLEAR", ControlTypeEnum.ClearAndUpdate, "NEW");
+                clear.IsClearData = true;
+                run.Commands("S1", Cmd("DOWN", ControlTypeEnum.Update, "PLU"), Cmd("DEL", ControlTypeEnum.Delete, "PEAR"),
+                    Cmd("UP1", ControlTypeEnum.All, "ASK1"), clear, Cmd("UP2", ControlTypeEnum.All, "ASK2"),
+                    Cmd("DALL", ControlTypeEnum.DeleteAll, ""), Cmd("UP3", ControlTypeEnum.All, "ASK3"));
+                run.Run();
+
+                Assert.Contains("Complete S1 DEL 1/1/0", run.Events);
+                Assert.Contains("Complete S1 DALL 1/1/0", run.Events);
+                Assert.Equal(new[] { 1, 3 }, run.Read<MT_CMD_A001>("ASK1").Select(p => p.PLUNo));
+                Assert.Equal(new[] { 7 }, run.Read<MT_CMD_A001>("ASK2").Select(p => p.PLUNo));
+                Assert.False(File.Exists(Path.Combine(run.Output, "ASK3.xml")));
+                Assert.Contains("Complete S1 UP3 0/0/0", run.Events);
+            }
+        }
+    }
+}
