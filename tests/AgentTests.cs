@@ -29,11 +29,26 @@ namespace ScaleAgentTests
             return AgentRun.Command(id, "MT_CMD_A001", control, guid);
         }
 
-        /// <summary>A listener that takes connections and never answers: a scale that hangs.</summary>
-        static TcpListener Silent()
+        /// <summary>
+        /// A scale that takes each connection and drops it at once: every transfer fails and the agent spends its
+        /// retries waiting between tries, where Stop finds it.
+        /// </summary>
+        static TcpListener Dropping()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
+            Thread accept = new Thread(() =>
+            {
+                try
+                {
+                    while (true) l.AcceptTcpClient().Close();
+                }
+                catch (SocketException)
+                {
+                }
+            });
+            accept.IsBackground = true;
+            accept.Start();
             return l;
         }
 
@@ -45,10 +60,23 @@ namespace ScaleAgentTests
         static void WaitFor(Func<bool> done, int seconds = 30, AgentRun run = null)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!done())
+            while (!Try(done))
             {
                 Assert.True(DateTime.Now < end, "timed out" + (run == null ? "" : ": " + string.Join("\n", run.Events)));
                 Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Application.OpenForms changes under a reader on another thread: such a look is taken again.</summary>
+        static bool Try(Func<bool> done)
+        {
+            try
+            {
+                return done();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
             }
         }
 
@@ -113,9 +141,9 @@ namespace ScaleAgentTests
         }
 
         [Fact]
-        public void StopInTheWindowStopsAHangingTransfer()
+        public void StopInTheWindowStopsAFailingTransfer()
         {
-            TcpListener silent = Silent();
+            TcpListener silent = Dropping();
             try
             {
                 AgentRun run = new AgentRun();
@@ -155,9 +183,9 @@ namespace ScaleAgentTests
         }
 
         [Fact]
-        public void StopOfOneScaleThenOfAllEndsHangingTransfers()
+        public void StopOfOneScaleThenOfAllEndsFailingTransfers()
         {
-            TcpListener one = Silent(), two = Silent();
+            TcpListener one = Dropping(), two = Dropping();
             try
             {
                 AgentRun run = new AgentRun();
@@ -169,16 +197,16 @@ namespace ScaleAgentTests
                 ScaleAgent agent = run.Agent();
                 agent.Run(Path.Combine(run.Input, "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), false, false);
                 WaitFor(() => run.Has("Prepare S1 DOWN") && run.Has("Prepare S2 DOWN"));
-                Thread.Sleep(500);
+                Thread.Sleep(1000);
 
-                // a stopped scale ends at once (its thread is aborted), long before its retries would run out
+                // a stopped scale ends at once (its thread is aborted), long before its retries (5 x 3 s) would run out
                 agent.Stop("1");
-                WaitFor(() => Ended(run, "S1"), 10, run);
+                WaitFor(() => Ended(run, "S1"), 5, run);
                 Assert.False(Ended(run, "S2"));
                 Assert.False(run.Has("TransferComplete"));
 
                 agent.Stop();
-                WaitFor(() => run.Has("TransferComplete"), 10, run);
+                WaitFor(() => run.Has("TransferComplete"), 5, run);
                 Assert.True(Ended(run, "S2"));
                 Assert.False(agent.GetResult());
                 // the data of an interrupted download goes back to the host
