@@ -155,7 +155,10 @@ namespace ScaleAgentTests
             }
         }
 
-        /// <summary>Converters that only send (or whose upload the stand-in cannot serve): the record reaches the stand-in.</summary>
+        /// <summary>
+        /// Converters that only send, or whose upload the stand-in cannot serve (A011_I15 reads 72-byte records and
+        /// writes 26; A033 ends a read on a 4-byte page, not on 'no data'): the record reaches the stand-in.
+        /// </summary>
         public static readonly object[][] Downloads =
         {
             new object[] { "MT_CMD_A004_I15_GalroNo", "A004", 6 },
@@ -170,6 +173,7 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A028_bPro", "A028", 84 },
             new object[] { "MT_CMD_A029_RL00", "A029", 42 },
             new object[] { "MT_CMD_A032_RL00", "A032", 8 },
+            new object[] { "MT_CMD_A033_RL00", "A033", 4 },
             new object[] { "MT_CMD_A038_RL00", "A038", 22 },
             new object[] { "MT_CMD_A039_bPro", "A039", 48 },
             new object[] { "MT_CMD_A041_RL00", "A041", 24 },
