@@ -49,9 +49,9 @@ namespace GarsaVik
             this.lvScale.Columns.Add("Scale", 90);
             this.lvScale.Columns.Add("Command", 130);
             this.lvScale.Columns.Add("Total", 60);
-            this.lvScale.Columns.Add("Succeeded", 70);
+            this.lvScale.Columns.Add("Succeeded", 80);
             this.lvScale.Columns.Add("Failed", 60);
-            this.lvScale.Columns.Add("Status", 170);
+            this.lvScale.Columns.Add("Status", 160);
 
             this.lblStatus.Location = new Point(8, 278);
             this.lblStatus.Size = new Size(380, 23);

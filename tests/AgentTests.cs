@@ -141,7 +141,7 @@ namespace ScaleAgentTests
         }
 
         [Fact]
-        public void StopInTheWindowStopsAFailingTransfer()
+        public void StopButtonsInTheWindowStopTheSelectedScaleThenAll()
         {
             TcpListener silent = Dropping();
             try
@@ -165,9 +165,18 @@ namespace ScaleAgentTests
                     return rows.Length == 2;
                 });
                 Assert.Equal(new[] { "S1 DOWN", "S2 CLEAR" }, rows.OrderBy(r => r));
+                Thread.Sleep(1000);
 
+                // the selected row's scale first, then all
+                form.Invoke((Action)(() =>
+                {
+                    form.Controls.OfType<CustomListView>().Single().Items.Cast<ListViewItem>().Single(i => i.SubItems[0].Text == "S1").Selected = true;
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Stop Scale").PerformClick();
+                }));
+                WaitFor(() => Ended(run, "S1"), 5, run);
+                Assert.False(Ended(run, "S2"));
                 form.Invoke((Action)(() => form.Controls.OfType<Button>().Single(b => b.Text == "Stop").PerformClick()));
-                WaitFor(() => run.Has("TransferComplete"), 10, run);
+                WaitFor(() => run.Has("TransferComplete"), 5, run);
                 Assert.False(agent.GetResult());
                 WaitFor(() => form.IsDisposed || !form.Visible, 10);
             }
