@@ -350,5 +350,28 @@ namespace ScaleAgentTests
                 Assert.Contains("Complete S1 UP3 0/0/0", run.Events);
             }
         }
+
+        [Fact]
+        public void TheScalesOwnModelAndAnUnknownCodNameChooseTheConverter()
+        {
+            using (Sim bpro = new Sim("bPro"))
+            using (Sim rl00 = new Sim("RL00"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("LISTED_AS_RL00", bpro.Port, ScaleTypeEnum.RL00);
+                run.Scale("UNKNOWN_COD", rl00.Port, ScaleTypeEnum.RL00, "NOSUCHCOD");
+                run.Data("ADV", new MT_CMD_A006 { AdvNo = 1, AdvText = "Sale" });
+                run.Data("PLU", Plu(1, "Apple", 12.5m));
+                run.Commands("LISTED_AS_RL00", AgentRun.Command("DOWN", "MT_CMD_A006", ControlTypeEnum.Update, "ADV"));
+                run.Commands("UNKNOWN_COD", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                run.Run();
+
+                Assert.True(run.Result);
+                // the model the scale reports wins over the list: the bPro converter's 124-byte record, not RL00's 62
+                Assert.Contains(bpro.Lines, l => l.StartsWith("cmd A006 ctrl 1 write 1 x 124 bytes"));
+                // a COD name without a converter of its own falls back to the model's plain converter
+                Assert.Contains(rl00.Lines, l => l.StartsWith("cmd A001 ctrl 1 write 1 x 68 bytes"));
+            }
+        }
     }
 }
