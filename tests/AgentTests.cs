@@ -136,7 +136,7 @@ namespace ScaleAgentTests
                 Assert.True(host.Join(30000), "the window did not close by itself");
                 Assert.True(agent.GetResult());
                 Assert.Contains("Complete S1 DOWN 1/1/0", run.Events);
-                Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f is FrmProgress));
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is FrmProgress);
             }
         }
 

@@ -33,7 +33,7 @@ namespace ScaleAgentTests
             return path;
         }
 
-        public static object Item(string converter, Type entity)
+        static object Item(string converter, Type entity)
         {
             object item = typeof(Fill).GetMethod("New").MakeGenericMethod(entity).Invoke(null, null);
             Action<object> fix;
@@ -42,7 +42,7 @@ namespace ScaleAgentTests
         }
 
         /// <summary>MT_CMD_A001_RL00_BRARITO: command MT_CMD_A001, model RL00, COD name BRARITO.</summary>
-        public static void Parse(string converter, out string command, out string model, out string cod)
+        static void Parse(string converter, out string command, out string model, out string cod)
         {
             string[] parts = converter.Split('_');
             command = string.Join("_", parts, 0, 3);
@@ -50,7 +50,7 @@ namespace ScaleAgentTests
             cod = parts.Length > 4 ? parts[4] : "";
         }
 
-        public static Type Entity(string command)
+        static Type Entity(string command)
         {
             return typeof(MTStdData).Assembly.GetType("MTStdDataExchange.Entity." + command);
         }
@@ -223,7 +223,7 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A027_bPro", 928, "0=01", ".ReportData.Day=u8@3 .ReportData.YearData[0].ThisValues=cents@24 .ReportData.YearData[1].LastValues=cents@56" },
         };
 
-        public static byte[] Pattern(int length, string overrides)
+        static byte[] Pattern(int length, string overrides)
         {
             byte[] record = Enumerable.Range(0, length).Select(i => (byte)(0x20 + i * 7 % 0x5F)).ToArray();
             foreach (string o in overrides.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
