@@ -21,8 +21,8 @@ namespace ScaleAgentTests
         {
             { "MT_CMD_A002_I15", o => ((MT_CMD_A002)o).ET = new[] { new ExtraText { ETFieldID = 1, ETText = "Fresh" }, new ExtraText { ETFieldID = 2, ETText = "Local" } } },
             { "MT_CMD_A007_RL00", o => { MT_CMD_A007 p = (MT_CMD_A007)o; p.ST = p.R = p.X = p.Min = p.Pl = p.Fg = 1; } },
-            { "MT_CMD_A014_bPro", o => ((MT_CMD_A014)o).Barcodeformat = "FFIIIIIWWWWWC".PadRight(30, 'X') },
-            { "MT_CMD_A014_I15", o => ((MT_CMD_A014)o).Barcodeformat = "FFIIIIIWWWWWC".PadRight(18, 'X') },
+            { "MT_CMD_A014_bPro", o => ((MT_CMD_A014)o).Barcodeformat = "FFIIIIIWWWWWC" },
+            { "MT_CMD_A014_I15", o => ((MT_CMD_A014)o).Barcodeformat = "FFIIIIIWWWWWC" },
             { "MT_CMD_A056_RL00", o => ((MT_CMD_A056)o).LabelFilePath = LabelFile() },
         };
 
@@ -106,10 +106,10 @@ namespace ScaleAgentTests
         {
             new object[] { "MT_CMD_A001_8442", 96, ".BestDate .ChangePrice .Discount .GroupNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUName[1].TypeValue .PLUNo .Price[0].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_bPro", 424, ".BestDate .ByCount .ChangePrice .DepartNo .Discount .ETNo .FixWeight .GroupNo .ItemNo .LabelNo[4].TypeValue .LabelNo[5].TypeValue .NFNo .PLUName[6].TypeValue .PLUName[7].TypeValue .PLUNo .Price[4].TypeValue .Price[5].TypeValue .PriceMethod .PriceRuleNo .PrintOut[2].TypeValue .PrintOut[3].TypeValue .PrintOut[4].TypeValue .SANo .SafeHanding .SellDate .StoreLogoID .TareNo" },
-            new object[] { "MT_CMD_A001_RL00", 68, ".BestDate .ChangePrice .ETNo .GroupNo .LabelNo[1].TypeValue .PLUName[2].TypeValue .PLUNo .Price[1].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
+            new object[] { "MT_CMD_A001_RL00", 68, ".BestDate .ChangePrice .Discount .ETNo .GroupNo .LabelNo[1].TypeValue .PLUName[2].TypeValue .PLUNo .Price[1].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_RL00_BRARITO", 88, ".BestDate .ChangePrice .Discount .ETNo .GroupNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUNo .Price[0].TypeValue .PriceMethod .RETRO .SANo .SellDate .SpMode .SpPrice .TareNo" },
-            new object[] { "MT_CMD_A001_RL00_FENRIVIK", 120, ".PLUNo .PLUName[3].TypeValue .PLUName[4].TypeValue .Price[2].TypeValue .LabelNo[2].TypeValue .TareNo .SANo .PriceMethod .ChangePrice .RETRO .BestDate .SellDate" },
-            new object[] { "MT_CMD_A001_RL00_RALDAVAN", 70, ".BestDate .ChangePrice .DepartNo .ETNo .GroupNo .LabelNo[3].TypeValue .PLUName[5].TypeValue .PLUNo .Price[3].TypeValue .PriceMethod .PrintOut[0].TypeValue .PrintOut[1].TypeValue .RETRO .SANo .SellDate .TareNo" },
+            new object[] { "MT_CMD_A001_RL00_FENRIVIK", 120, ".PLUNo .PLUName[3].TypeValue .PLUName[4].TypeValue .Price[2].TypeValue .LabelNo[2].TypeValue .TareNo .SANo .PriceMethod .ChangePrice .Discount .RETRO .BestDate .SellDate" },
+            new object[] { "MT_CMD_A001_RL00_RALDAVAN", 70, ".BestDate .ChangePrice .Discount .DepartNo .ETNo .GroupNo .LabelNo[3].TypeValue .PLUName[5].TypeValue .PLUNo .Price[3].TypeValue .PriceMethod .PrintOut[0].TypeValue .PrintOut[1].TypeValue .RETRO .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_torvaTor", 73, ".BestDate .ByCount .ETNo .FixWeight .GroupNo .ItemNo .LabelNo[6].TypeValue .PLUName[8].TypeValue .PLUNo .Price[6].TypeValue .PriceMethod .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_torvaTor_AlroLin", 98, ".BackwardOrder .BestDate .ByCount .ETNo .FixWeight .GroupNo .ItemNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUNo .Price[0].TypeValue .PriceLimit .PriceMethod .SellDate .TareNo .Unit" },
             new object[] { "MT_CMD_A002_I15", 204, ".ETNo .ET[0].ETText .ET[1].ETText" },
@@ -131,7 +131,7 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A036_bPro", 48, ".Discount .DiscountID" },
             new object[] { "MT_CMD_A045_RL00", 26, ".Attribute .ID .Name" },
             new object[] { "MT_CMD_A049_RL00_PeldeDor", 28, ".Attribute .Code .Name" },
-            new object[] { "MT_CMD_C001_I15", 80, ".BestDate .Discount .GroupNo .ItemNo .LabelNo[7].TypeValue .PLUName[9].TypeValue .PLUNo .Price[6].TypeValue .Price[7].TypeValue .Price[8].TypeValue .Price[9].TypeValue .PriceMethod .SANo .SellDate .TareNo" },
+            new object[] { "MT_CMD_C001_I15", 80, ".BestDate .ChangePrice .Discount .GroupNo .ItemNo .LabelNo[7].TypeValue .PLUName[9].TypeValue .PLUNo .Price[6].TypeValue .Price[7].TypeValue .Price[8].TypeValue .Price[9].TypeValue .PriceMethod .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_C002_I15", 21, ".ID .Name" },
             new object[] { "MT_CMD_C003_RL00", 62, ".ICCardNo .ShopName .ShopNo" },
             new object[] { "MT_CMD_C007_torvaTor_ElraNiaMeat", 36, ".ID .SaleWeight .TraceNo .Weight" },
@@ -207,7 +207,7 @@ namespace ScaleAgentTests
 
         /// <summary>
         /// Reports and sales records that only the scale writes: the stand-in is given a record (bytes 0x20 +
-        /// 7i mod 0x5F, with the overrides), and the upload must decode it: u8, i16, i32 and cents (i32 / 100) at offsets.
+        /// 7i mod 0x5F, with the overrides), and the upload must decode it: u8, i16, i32, cents (i32 / 100) and 19-byte text at offsets.
         /// </summary>
         public static readonly object[][] Reports =
         {
@@ -216,11 +216,11 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A019_RL00_ElraNia", 108, "", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62" },
             new object[] { "MT_CMD_A019_torvaTor_AlroLin", 200, "", ".TradeDetails[0].DepartNo=i16@4 .TradeDetails[0].ScaleNo=i16@6 .TradeDetails[0].SellType=u8@16 .TradeDetails[0].PluType=u8@17 .TradeDetails[0].BedMode=i16@36" },
             new object[] { "MT_CMD_A019_torvaTor_ElraNia", 126, "84=0000", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@56 .TradeDetails[0].CurrentPrice=cents@60 .TradeDetails[0].TotalPrice=cents@68" },
-            new object[] { "MT_CMD_A020_I15", 102, "", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62 .TradeDetails[0].Seller=i16@74 .TradeDetails[0].ScaleNo=i16@76" },
+            new object[] { "MT_CMD_A020_I15", 102, "40=000000000000000000", ".TradeDetails[0].ArticleName=text19@21 .TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62 .TradeDetails[0].Seller=i16@74 .TradeDetails[0].ScaleNo=i16@76" },
             new object[] { "MT_CMD_A024_bPro", 168, "0=01 52=00000000 104=00000000 156=00000000", ".ReportData.Year=u8@1 .ReportData.PluNo=i32@4 .ReportData.Totaldisc=i32@8 .ReportData.PluData[0].PluData.Counts=i32@56 .ReportData.PluData[2].PluData.Sum=cents@164" },
-            new object[] { "MT_CMD_A025_bPro", 928, "0=01", ".ReportData.Year=u8@1 .ReportData.WeekData[0].ThisValues=cents@24 .ReportData.WeekData[5].LastValues=cents@168" },
+            new object[] { "MT_CMD_A025_bPro", 928, "0=01", ".ReportData.Year=u8@1 .ReportData.WeekData[0].ThisValues=cents@24 .ReportData.WeekData[5].LastValues=cents@168 .ReportData.WeekData[6].ThisValues=cents@192" },
             new object[] { "MT_CMD_A026_bPro", 928, "0=01", ".ReportData.Month=u8@2 .ReportData.MonthData[0].ThisValues=cents@24 .ReportData.MonthData[1].LastValues=cents@56" },
-            new object[] { "MT_CMD_A027_bPro", 928, "0=01", ".ReportData.Day=u8@3 .ReportData.YearData[0].ThisValues=cents@24 .ReportData.YearData[1].LastValues=cents@56" },
+            new object[] { "MT_CMD_A027_bPro", 928, "0=01", ".ReportData.Day=u8@3 .ReportData.YearData[0].ThisValues=cents@24 .ReportData.YearData[1].LastValues=cents@56 .ReportData.YearData[11].ThisValues=cents@332" },
         };
 
         static byte[] Pattern(int length, string overrides)
@@ -244,6 +244,7 @@ namespace ScaleAgentTests
                 case "u8": return record[at].ToString();
                 case "i16": return BitConverter.ToInt16(record, at).ToString();
                 case "i32": return BitConverter.ToInt32(record, at).ToString();
+                case "text19": return Encoding.ASCII.GetString(record, at, 19);
                 default: return (BitConverter.ToInt32(record, at) / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }

@@ -143,7 +143,7 @@ namespace GarsaVik.MT_CMD_A001
             } 
 
             command.ChangePrice = (((result[60] >> 1) & 0x0001) == 1) ? true : false;
-            command.Discount = (((result[60] >> 6) & 0x0001) == 1) ? true : false;
+            command.Discount = (((result[60] >> 5) & 0x0001) == 1) ? true : false;
             command.RETRO = (((BitConverter.ToUInt16(result, 60) >> 13) & 0x0001) == 1) ? true : false;
             command.BestDate = (int)BitConverter.ToUInt16(result, 62);
             command.SellDate = (int)BitConverter.ToUInt16(result, 64);

@@ -166,7 +166,7 @@ namespace GarsaVik.MT_CMD_A001
                 retData.PriceMethod = (PriceMethodEnum)flag;
             }
             retData.ChangePrice = (((bodyBytes[72] >> 1) & 1) == 1) ? true : false;
-            retData.Discount = (((bodyBytes[72] >> 6) & 1) == 1) ? true : false;
+            retData.Discount = (((bodyBytes[72] >> 5) & 1) == 1) ? true : false;
             retData.RETRO = (((BitConverter.ToUInt16(bodyBytes, 72) >> 13) & 1) == 1) ? true : false;
             //保质期
             retData.BestDate = (int)BitConverter.ToUInt16(bodyBytes, 74);

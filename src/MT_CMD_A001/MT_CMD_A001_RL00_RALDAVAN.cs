@@ -163,7 +163,7 @@ namespace GarsaVik.MT_CMD_A001
             }
 
             plu.ChangePrice = ((((int)body[60]) >> 1) & 0x01) == 0x01;
-            plu.Discount = ((((int)body[60]) >> 6) & 0x01) == 0x01;
+            plu.Discount = ((((int)body[60]) >> 5) & 0x01) == 0x01;
             plu.RETRO = ((((int)BitConverter.ToUInt16(body, 60)) >> 13) & 0x01) == 0x01;
 
             plu.PrintOut[0].TypeID = PrintOutEnum._PRINT_BW;

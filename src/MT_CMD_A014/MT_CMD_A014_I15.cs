@@ -53,7 +53,7 @@ namespace GarsaVik.MT_CMD_A014
             scaledata = result;
             command.Barcodeno = (int)scaledata[0];
             command.Barcodetype = (int)scaledata[1];
-            command.Barcodeformat = Encoding.Default.GetString(result, 2, 18);
+            command.Barcodeformat = Encoding.Default.GetString(result, 2, 18).Trim('\0');
 
             transferParam.NextData = new MTStdDataExchange.Entity.MT_CMD_A014();
             transferParam.NextData.Itemno = command.Itemno + 1;

@@ -70,7 +70,7 @@ namespace GarsaVik.MT_CMD_A014
 
             barcodedata.Barcodetype = (int)body[4];
 
-            barcodedata.Barcodeformat = System.Text.Encoding.Default.GetString(body, 5, 30);
+            barcodedata.Barcodeformat = System.Text.Encoding.Default.GetString(body, 5, 30).Trim('\0');
 
             barcodedata.Parity = (int)body[35];
             barcodedata.Itemno = (int)body[36];

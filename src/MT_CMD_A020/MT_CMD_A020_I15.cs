@@ -71,7 +71,7 @@ namespace GarsaVik.MT_CMD_A020
 
                 tradeDetails.PluNo = System.BitConverter.ToInt32(byts, 4);
                 tradeDetails.ArticleNo = System.Text.Encoding.Default.GetString(byts, 8, 13);
-                tradeDetails.ArticleName = System.Text.Encoding.Default.GetString(byts, 21, 28);
+                tradeDetails.ArticleName = System.Text.Encoding.Default.GetString(byts, 21, 28).Trim('\0');
                 tradeDetails.OldPrice = System.BitConverter.ToInt32(byts, 50) / (decimal)Math.Pow(10, Command.DecimalDigits);
                 tradeDetails.CurrentPrice = System.BitConverter.ToInt32(byts, 54) / (decimal)Math.Pow(10, Command.DecimalDigits);
                 tradeDetails.Weight = Utility.TransWeight(System.BitConverter.ToInt32(byts, 58), 1.0);

@@ -67,7 +67,7 @@ namespace GarsaVik.MT_CMD_A025
             rels.ReportData.Month = (int)recvData[2];
             rels.ReportData.Day = (int)recvData[3];
             rels.ReportData.WeekData = new MTStdDataExchange.Entity.ReportItem[7];
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < 7; i++)
             {
                 rels.ReportData.WeekData[i] = new MTStdDataExchange.Entity.ReportItem();
                 rels.ReportData.WeekData[i].Name = System.Text.Encoding.Unicode.GetString(recvData, 4 + i * 28, 20).Trim('\0');

@@ -52,7 +52,7 @@ namespace GarsaVik.MT_CMD_A027
             ret.ReportData.Month = buffer[2];
             ret.ReportData.Day = buffer[3];
             ret.ReportData.YearData = new ReportItem[12];
-            for (int i = 0; i < 11; i++)
+            for (int i = 0; i < 12; i++)
             {
                 ret.ReportData.YearData[i] = new ReportItem();
                 ret.ReportData.YearData[i].Name = Encoding.Unicode.GetString(buffer, 4 + i * 28, 20).Trim('\0');

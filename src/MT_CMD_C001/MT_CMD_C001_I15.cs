@@ -174,7 +174,7 @@ namespace GarsaVik.MT_CMD_C001
                 {
                     plu.PriceMethod = (PriceMethodEnum)attiribute ;
                 }
-                plu.ChangePrice = (((data[60] >> 1) & 1) == 1);
+                plu.ChangePrice = (((data[60] >> 2) & 1) == 1);
                 plu.Discount = (((data[60] >> 6) & 1) == 1);
             }
             // Best Date
