@@ -55,8 +55,8 @@ namespace ScaleAgentTests
             return typeof(MTStdData).Assembly.GetType("MTStdDataExchange.Entity." + command);
         }
 
-        /// <summary>Runs a download (and an upload where fields are named) of one record; gives the stand-in's lines and the upload.</summary>
-        static object Run(string converter, bool upload, out string[] lines, Action<Sim> seed = null)
+        /// <summary>Runs a download (and an upload where fields are named) of one record; gives the stand-in's lines and the uploaded records.</summary>
+        static Array Run(string converter, bool upload, out string[] lines, Action<Sim> seed = null)
         {
             string command, model, cod;
             Parse(converter, out command, out model, out cod);
@@ -86,7 +86,7 @@ namespace ScaleAgentTests
                 Array items = (Array)typeof(AgentRun).GetMethod("Read").MakeGenericMethod(entity).Invoke(run, new object[] { "UP" });
                 // a report is read once per part; a download comes back as the one record written
                 Assert.True(seed == null ? items.Length == 1 : items.Length >= 1, items.Length + " records");
-                return items.GetValue(0);
+                return items;
             }
         }
 
@@ -145,7 +145,7 @@ namespace ScaleAgentTests
         {
             string[] lines;
             object item = Item(converter, Entity(converter.Substring(0, 11)));
-            object up = Run(converter, true, out lines);
+            object up = Run(converter, true, out lines).GetValue(0);
             AssertWrite(lines, converter.Substring(7, 4), size);
             Dictionary<string, string> written = Fill.Flat(item), read = Fill.Flat(up);
             foreach (string field in fields.Split(' '))
@@ -156,8 +156,8 @@ namespace ScaleAgentTests
         }
 
         /// <summary>
-        /// Converters that only send, or whose upload the stand-in cannot serve (A011_I15 reads 72-byte records and
-        /// writes 26; A033 ends a read on a 4-byte page, not on 'no data'): the record reaches the stand-in.
+        /// Converters that only send, or whose upload is among the reports below (A011_I15 reads 72-byte records and
+        /// writes 26; A033 reads the memory blocks the scale holds): the record reaches the stand-in.
         /// </summary>
         public static readonly object[][] Downloads =
         {
@@ -207,10 +207,12 @@ namespace ScaleAgentTests
 
         /// <summary>
         /// Reports and sales records that only the scale writes: the stand-in is given a record (bytes 0x20 +
-        /// 7i mod 0x5F, with the overrides), and the upload must decode it: u8, i16, i32, cents (i32 / 100) and 19-byte text at offsets.
+        /// (7i + k) mod 0x5F, with the overrides), or one per '|' of the overrides, and the upload must decode it: u8,
+        /// i16, i32, cents (i32 / 100), textN and bytesN at offsets, or a plain value; [k]. names the k-th record.
         /// </summary>
         public static readonly object[][] Reports =
         {
+            new object[] { "MT_CMD_A011_I15", 72, "", ".StoreNo=i32@0 .StoreAttribute=i16@4 .StoreName=text66@6" },
             new object[] { "MT_CMD_A016_bPro", 188, "0=01", ".LabelData.PaperType=u8@0 .LabelData.Year=u8@1 .LabelData.Day=u8@3 .LabelData.Label.ByCount.Counts=i32@12 .LabelData.Label.ByCount.Sum=cents@16 .LabelData.Label.Voids.Sum=cents@96 .LabelData.Label.Labels=i32@100" },
             new object[] { "MT_CMD_A018_bPro", 168, "0=01 52=00000000 104=00000000 156=00000000", ".PromReportData.PaperType=u8@0 .PromReportData.Month=u8@2 .PromReportData.PluNo=i32@4 .PromReportData.TotalPrice=i32@8 .PromReportData.PluData[1].PluData.Sum=cents@112" },
             new object[] { "MT_CMD_A019_RL00_ElraNia", 108, "", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62" },
@@ -221,11 +223,12 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A025_bPro", 928, "0=01", ".ReportData.Year=u8@1 .ReportData.WeekData[0].ThisValues=cents@24 .ReportData.WeekData[5].LastValues=cents@168 .ReportData.WeekData[6].ThisValues=cents@192" },
             new object[] { "MT_CMD_A026_bPro", 928, "0=01", ".ReportData.Month=u8@2 .ReportData.MonthData[0].ThisValues=cents@24 .ReportData.MonthData[1].LastValues=cents@56" },
             new object[] { "MT_CMD_A027_bPro", 928, "0=01", ".ReportData.Day=u8@3 .ReportData.YearData[0].ThisValues=cents@24 .ReportData.YearData[1].LastValues=cents@56 .ReportData.YearData[11].ThisValues=cents@332" },
+            new object[] { "MT_CMD_A033_RL00", 516, "0=00000400|0=00020400", ".BRamBlockNo=0 .BRamData=bytes512@4 [1].BRamBlockNo=1 [1].BRamData=bytes512@4" },
         };
 
-        static byte[] Pattern(int length, string overrides)
+        static byte[] Pattern(int length, string overrides, int k)
         {
-            byte[] record = Enumerable.Range(0, length).Select(i => (byte)(0x20 + i * 7 % 0x5F)).ToArray();
+            byte[] record = Enumerable.Range(0, length).Select(i => (byte)(0x20 + (i * 7 + k) % 0x5F)).ToArray();
             foreach (string o in overrides.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int at = int.Parse(o.Split('=')[0]);
@@ -237,14 +240,16 @@ namespace ScaleAgentTests
 
         static string Expected(byte[] record, string spec)
         {
+            if (!spec.Contains("@")) return spec;
             string kind = spec.Split('@')[0];
             int at = int.Parse(spec.Split('@')[1]);
+            if (kind.StartsWith("text")) return Encoding.ASCII.GetString(record, at, int.Parse(kind.Substring(4)));
+            if (kind.StartsWith("bytes")) return BitConverter.ToString(record, at, int.Parse(kind.Substring(5)));
             switch (kind)
             {
                 case "u8": return record[at].ToString();
                 case "i16": return BitConverter.ToInt16(record, at).ToString();
                 case "i32": return BitConverter.ToInt32(record, at).ToString();
-                case "text19": return Encoding.ASCII.GetString(record, at, 19);
                 default: return (BitConverter.ToInt32(record, at) / 100m).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
@@ -257,15 +262,18 @@ namespace ScaleAgentTests
         [Theory, MemberData(nameof(Reports))]
         public void UploadDecodesTheScalesRecord(string converter, int length, string overrides, string fields)
         {
-            byte[] record = Pattern(length, overrides);
+            byte[][] records = overrides.Split('|').Select((o, k) => Pattern(length, o, k)).ToArray();
             string[] lines;
-            object up = Run(converter, true, out lines, sim => Frames.Write(sim.Port, Convert.ToUInt16(converter.Substring(7, 4), 16), record));
+            Array up = Run(converter, true, out lines, sim =>
+            {
+                foreach (byte[] record in records) Frames.Write(sim.Port, Convert.ToUInt16(converter.Substring(7, 4), 16), record);
+            });
             Dictionary<string, string> read = Fill.Flat(up);
             foreach (string field in fields.Split(' '))
             {
-                string path = field.Split('=')[0];
+                string path = (field.StartsWith("[") ? "" : "[0]") + field.Split('=')[0];
                 Assert.True(read.ContainsKey(path), converter + " did not read " + path);
-                Assert.Equal(converter + path + "=" + Norm(Expected(record, field.Split('=')[1])), converter + path + "=" + Norm(read[path]));
+                Assert.Equal(converter + path + "=" + Norm(Expected(records[path[1] - '0'], field.Split('=')[1])), converter + path + "=" + Norm(read[path]));
             }
         }
 

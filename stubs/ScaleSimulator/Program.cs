@@ -4,6 +4,11 @@
 // Frame: 0x02, TotalLength(2) = data + 8, PageNum(2), PageLength(2), cmdrsp(1), Command(2), Control(2),
 // DepartNo(2), DeviceNo(1), data, CRC-16/XModem of bytes 1 .. n-3, high byte first. It answers 0x66 and one
 // frame with the request's Command and Control = status | model << 4 (status 0 OK, 0x4000 no more data).
+// A write adds its records, or replaces the one with the same first 4 bytes. A read hands back the next record of
+// the command, counted per connection (each run of the agent reads from the first record), and at the end answers
+// 'no more data' with a body as long as a record; A033 (memory blocks) ends instead on status 0 and the request's
+// 4-byte address. A delete removes the records whose first 4 bytes are its key's, or the first 2 when the key's
+// bytes 2-3 are zero (a 2-byte number sent as an int, as A006 and A029 on RL00 do).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,10 +23,10 @@ namespace ScaleSimulator
     {
         const ushort ModelQuery = 0x00EE;
         const int NoData = 0x4000;
+        const ushort MemoryBlocks = 0xA033;
 
         static int _model;
         static readonly Dictionary<ushort, List<byte[]>> _records = new Dictionary<ushort, List<byte[]>>();
-        static readonly Dictionary<ushort, int> _cursor = new Dictionary<ushort, int>();
 
         public static int Main(string[] args)
         {
@@ -49,11 +54,12 @@ namespace ScaleSimulator
             {
                 using (client)
                 {
+                    Dictionary<ushort, int> cursor = new Dictionary<ushort, int>();
                     NetworkStream stream = client.GetStream();
                     byte[] frame;
                     while ((frame = ReadFrame(stream)) != null)
                     {
-                        byte[] reply = Answer(frame);
+                        byte[] reply = Answer(frame, cursor);
                         stream.Write(reply, 0, reply.Length);
                     }
                 }
@@ -92,7 +98,7 @@ namespace ScaleSimulator
             return buf;
         }
 
-        static byte[] Answer(byte[] frame)
+        static byte[] Answer(byte[] frame, Dictionary<ushort, int> cursor)
         {
             ushort pageNum = BitConverter.ToUInt16(frame, 3);
             ushort pageLength = BitConverter.ToUInt16(frame, 5);
@@ -111,8 +117,8 @@ namespace ScaleSimulator
                 if (!_records.TryGetValue(command, out list))
                 {
                     _records[command] = list = new List<byte[]>();
-                    _cursor[command] = 0;
                 }
+                if (!cursor.ContainsKey(command)) cursor[command] = 0;
                 if (command == ModelQuery)
                 {
                     Console.WriteLine("cmd {0:X4} model query", command);
@@ -120,17 +126,18 @@ namespace ScaleSimulator
                 }
                 if (control == 0x08)
                 {
-                    if (_cursor[command] >= list.Count)
+                    if (cursor[command] >= list.Count)
                     {
-                        _cursor[command] = 0;
+                        cursor[command] = 0;
                         Console.WriteLine("cmd {0:X4} ctrl {1:X} read: no more data", command, control);
+                        if (command == MemoryBlocks) return Reply(command, 0, data);
                         // a reply as long as a record, so that it passes the agent's length check
                         int length = data.Length;
                         foreach (byte[] r in list) length = Math.Max(length, r.Length);
                         return Reply(command, NoData, new byte[length]);
                     }
-                    Console.WriteLine("cmd {0:X4} ctrl {1:X} read record {2}", command, control, _cursor[command]);
-                    return Reply(command, 0, list[_cursor[command]++]);
+                    Console.WriteLine("cmd {0:X4} ctrl {1:X} read record {2}", command, control, cursor[command]);
+                    return Reply(command, 0, list[cursor[command]++]);
                 }
                 if (control == 0 || Array.TrueForAll(data, x => x == 0))
                 {
@@ -140,7 +147,8 @@ namespace ScaleSimulator
                 }
                 if (control == 0x04)
                 {
-                    int removed = list.RemoveAll(r => SameKey(r, data));
+                    int keyLength = data.Length >= 4 && (data[2] != 0 || data[3] != 0) ? 4 : 2;
+                    int removed = list.RemoveAll(r => SameKey(r, data, keyLength));
                     Console.WriteLine("cmd {0:X4} ctrl {1:X} delete {2} records", command, control, removed);
                     return Reply(command, 0, new byte[0]);
                 }
@@ -148,7 +156,7 @@ namespace ScaleSimulator
                 {
                     byte[] record = new byte[pageLength];
                     Array.Copy(data, p * pageLength, record, 0, pageLength);
-                    int at = list.FindIndex(r => SameKey(r, record));
+                    int at = list.FindIndex(r => SameKey(r, record, 4));
                     if (at >= 0) list[at] = record; else list.Add(record);
                 }
                 Console.WriteLine("cmd {0:X4} ctrl {1:X} write {2} x {3} bytes, {4} held", command, control, pageNum, pageLength, list.Count);
@@ -156,9 +164,9 @@ namespace ScaleSimulator
             }
         }
 
-        static bool SameKey(byte[] a, byte[] b)
+        static bool SameKey(byte[] a, byte[] b, int length)
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < length; i++)
             {
                 if ((i < a.Length ? a[i] : 0) != (i < b.Length ? b[i] : 0)) return false;
             }
