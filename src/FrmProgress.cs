@@ -89,7 +89,8 @@ namespace GarsaVik
 
         private void btnStopScale_Click(object sender, EventArgs e)
         {
-            if (lvScale.SelectedItems.Count == 0 || StopScaleTransfer == null)
+            // 秤出错时加入的行没有秤号
+            if (lvScale.SelectedItems.Count == 0 || StopScaleTransfer == null || lvScale.SelectedItems[0].Tag == null)
                 return;
             StopScaleTransfer((int)lvScale.SelectedItems[0].Tag);
         }

@@ -139,6 +139,7 @@ namespace GarsaVik
                 RaiseTransferComplete();
                 _waitHandle.Set();
                 _waitHandle.Close();
+                _waitHandle = new AutoResetEvent(true);     // 之后的停止与再次运行用新的句柄
             }
             else
             {
@@ -165,6 +166,7 @@ namespace GarsaVik
                 RaiseTransferComplete();
                 _waitHandle.Set();
                 _waitHandle.Close();
+                _waitHandle = new AutoResetEvent(true);     // 之后的停止与再次运行用新的句柄
             }
             else
             {
@@ -568,6 +570,7 @@ namespace GarsaVik
                 File.Copy(_settings.Input, _settings.Output,true);
 
                 List<string> _deviceIDs = new List<string>();
+                _waitHandle.WaitOne();      // 全部线程加入之前, 线程事件与停止都要等待
                 foreach (MTStdScaleInfo scaleInfo in scale_all.Items)
                 {
                     if (_deviceIDs.Contains(scaleInfo.DeviceID))
@@ -587,6 +590,7 @@ namespace GarsaVik
                     _deviceIDs.Add(scaleInfo.DeviceID);
                     thread.Execute();
                 }
+                _waitHandle.Set();
 
                 //满足下列条件之一，割接完毕
                 // 1、用户关闭进度窗口
@@ -605,6 +609,7 @@ namespace GarsaVik
             }
             catch (Exception ex)
             {
+                _waitHandle.Set();
                 Stop();
                 MTLogger.WriteLog("Program Error", ex, PRIRONOR.Framework.LogManager.LogLevel.Fail);
                 RaiseTransferError(ErrorCodeEnum.ProgramError);

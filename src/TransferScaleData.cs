@@ -135,7 +135,10 @@ namespace GarsaVik
             {
                 MTLogger.WriteLog(_logScale + "Get Convert Data Class Error", LogLevel.Debug);
             }
-            _convertData.Settings = Settings;
+            else
+            {
+                _convertData.Settings = Settings;
+            }
         }
 
         private bool FindClassName(string strClassName)
@@ -197,6 +200,8 @@ namespace GarsaVik
                         Thread.Sleep(SleepTime);
                         continue;
                     }
+                    // 成功之后, 下一次传输重新计算重试次数
+                    TryTimes = 0;
                     return true;
                 }
                 catch (ThreadAbortException)
@@ -411,7 +416,9 @@ namespace GarsaVik
                 {
                     failCount++;
                     RaiseTransferData(1, successCount, failCount);
+                    RaiseTransferComplete(1, successCount, failCount);
                 }
+                return true;
             }
             if (events)
             {
@@ -564,7 +571,7 @@ namespace GarsaVik
                                     PrepareDeleteData(record.RecvData);
                                 foreach (byte[] deleteData in deleteRecordList)
                                 {
-                                    Settings.GetCommand(Command.CommandText, ScaleInfo.CODName,
+                                    command = Settings.GetCommand(Command.CommandText, ScaleInfo.CODName,
                                         "delete", ScaleInfo.ScaleType.ToString());
                                     if (!_convertData.AssemblyData(deleteData, 1,
                                         _convertData.GetControl(ControlTypeEnum.Delete), command, out sendData))

@@ -34,6 +34,7 @@ namespace GarsaVik
         MTStdScaleInfo                      _scaleInfo;
         ICommunication                      _comm;
         ManualResetEvent                    _waitHandle;
+        bool                                _suspended;     // 挂起: 事件结束时不再置位 _waitHandle
         Dictionary<string, MTStdCommand>    commandList;
         string                              _logScale;
         ScaleAgentSettings                  _settings;  
@@ -46,7 +47,7 @@ namespace GarsaVik
             _waitHandle = new ManualResetEvent(true);
             _thread     = new Thread(new ThreadStart(DoWork));
             _thread.CurrentCulture = Thread.CurrentThread.CurrentCulture;
-            _thread.CurrentUICulture=Thread.CurrentThread.CurrentCulture;
+            _thread.CurrentUICulture=Thread.CurrentThread.CurrentUICulture;
             commandList = new Dictionary<string, MTStdCommand>();
         }
 
@@ -82,12 +83,14 @@ namespace GarsaVik
         public void Suspend()
         {
             if (_thread == null) { return; }
+            _suspended = true;
             _waitHandle.Reset();
             PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Suspend", PRIRONOR.Framework.LogManager.LogLevel.Info);
         }
         public void Resume()
         {
             if (_thread == null) { return; }
+            _suspended = false;
             _waitHandle.Set();
             PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Resume", PRIRONOR.Framework.LogManager.LogLevel.Info);
         }
@@ -485,7 +488,7 @@ namespace GarsaVik
                 if (recvbuf[0] != 0x66) { return returnType; }
                 //因有对方的原因，前面可能有不应该有的字节。这里手机类型0x99之前有0x00，导致返回数据错位
                 int beginPosition = 0;
-                for (; recvbuf[beginPosition] != 0x02 && beginPosition < bufsize; beginPosition++)
+                for (; beginPosition < bufsize && recvbuf[beginPosition] != 0x02; beginPosition++)
                 {
                 }
                 if (recvbuf.Length - beginPosition < 15) { return returnType; }
@@ -524,7 +527,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -546,7 +550,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -568,7 +573,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -590,7 +596,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -612,7 +619,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -634,7 +642,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }
@@ -648,7 +657,7 @@ namespace GarsaVik
                 foreach (string id in commandList.Keys)
                 {
                     MTStdCommand command = commandList[id];
-                    if (command.Control == ControlTypeEnum.A || command.Control == ControlTypeEnum.J)
+                    if ((command.Control == ControlTypeEnum.A || command.Control == ControlTypeEnum.J) && File.Exists(_settings.InputDirectory + command.MTDataGuid + ".xml"))
                     {
                         File.Copy(_settings.InputDirectory + command.MTDataGuid + ".xml", _settings.OutputDirectory + command.MTDataGuid + ".xml", true);
                         outCommandList.Add(command);
@@ -679,7 +688,8 @@ namespace GarsaVik
             }
             finally
             {
-                _waitHandle.Set();
+                if (!_suspended)
+                    _waitHandle.Set();
                 Thread.Sleep(1);
             }
         }

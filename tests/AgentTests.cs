@@ -52,6 +52,52 @@ namespace ScaleAgentTests
             return l;
         }
 
+        /// <summary>
+        /// A link to a stand-in that carries one request and its answer per connection, then drops the connection:
+        /// every transfer fails once, and its retry gets through.
+        /// </summary>
+        static TcpListener Flaky(int port)
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Thread accept = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = l.AcceptTcpClient())
+                        using (TcpClient scale = new TcpClient("127.0.0.1", port))
+                        {
+                            try
+                            {
+                                Relay(client.GetStream(), scale.GetStream(), 0);
+                                Relay(scale.GetStream(), client.GetStream(), 1);
+                            }
+                            catch (IOException)
+                            {
+                            }
+                        }
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+            });
+            accept.IsBackground = true;
+            accept.Start();
+            return l;
+        }
+
+        /// <summary>Copies one frame, after the given count of leading bytes (a scale's answer starts with 0x66).</summary>
+        static void Relay(NetworkStream from, NetworkStream to, int skip)
+        {
+            byte[] head = Frames.Exactly(from, skip + 3);
+            byte[] rest = Frames.Exactly(from, BitConverter.ToUInt16(head, skip + 1) + 6);
+            to.Write(head, 0, head.Length);
+            to.Write(rest, 0, rest.Length);
+        }
+
         static int Port(TcpListener l)
         {
             return ((IPEndPoint)l.LocalEndpoint).Port;
@@ -62,7 +108,9 @@ namespace ScaleAgentTests
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!Try(done))
             {
-                Assert.True(DateTime.Now < end, "timed out" + (run == null ? "" : ": " + string.Join("\n", run.Events)));
+                // the events are read only on a time-out, and under their lock: the agent's threads add to them
+                if (DateTime.Now >= end)
+                    lock (run == null ? new object() : run.Events) Assert.True(false, "timed out" + (run == null ? "" : ": " + string.Join("\n", run.Events)));
                 Thread.Sleep(50);
             }
         }
@@ -85,18 +133,25 @@ namespace ScaleAgentTests
         {
             using (Sim bpro = new Sim("bPro"))
             using (Sim torva = new Sim("torvaTor"))
+            using (Sim far = new Sim("bPro"))
             {
+                TcpListener flaky = Flaky(far.Port);
                 AgentRun run = new AgentRun();
                 run.Scale("S1", bpro.Port, ScaleTypeEnum.bPro);
                 run.Scale("S2", torva.Port, ScaleTypeEnum.torvaTor);
                 run.Scale("S3", bpro.Port, ScaleTypeEnum.bPro);
+                run.Scale("S4", Port(flaky), ScaleTypeEnum.bPro);
                 run.Data("PLU", Plu(1, "Apple", 12.5m), Plu(2, "Pear", 8.9m));
                 foreach (string s in new[] { "S1", "S2" })
                 {
                     run.Data("ASK" + s, new MT_CMD_A001());
                     run.Commands(s, Cmd("DOWN", ControlTypeEnum.Update, "PLU"), Cmd("UP", ControlTypeEnum.All, "ASK" + s));
                 }
+                // twelve PLUs go in six frames, each of which fails once on a link that drops every connection
+                run.Data("PLU12", Enumerable.Range(1, 12).Select(i => Plu(i, "Item" + i, i)).ToArray());
+                run.Commands("S4", Cmd("DOWN", ControlTypeEnum.Update, "PLU12"));
                 run.Run();
+                flaky.Stop();
 
                 Assert.True(run.Result, string.Join("\n", run.Events));
                 Assert.Equal(1, run.Events.Count(e => e == "TransferComplete"));
@@ -106,6 +161,7 @@ namespace ScaleAgentTests
                     Assert.Contains("Complete " + s + " UP 0/2/0", run.Events);
                 }
                 Assert.Contains("Complete S3 MT_CMD_A050_Check 1/1/0", run.Events);
+                Assert.Contains("Complete S4 DOWN 12/12/0", run.Events);
                 foreach (string s in new[] { "S1", "S2" })
                 {
                     MT_CMD_A001[] up = run.Read<MT_CMD_A001>("ASK" + s);
@@ -113,7 +169,7 @@ namespace ScaleAgentTests
                     Assert.Equal(new[] { 12.5m, 8.9m }, up.Select(p => p.Price[0].TypeValue));
                     Assert.Equal(new[] { "Apple", "Pear" }, up.Select(p => p.PLUName[0].TypeValue));
                 }
-                Assert.Equal(new[] { "S1", "S2", "S3" }, MTStdDataExchange.DataInput.MTCommonDataInput
+                Assert.Equal(new[] { "S1", "S2", "S3", "S4" }, MTStdDataExchange.DataInput.MTCommonDataInput
                     .ScaleInfoInput(Path.Combine(run.Output, "ScaleList.xml")).Items.Select(s => s.DeviceID).OrderBy(s => s));
                 // the answer lists the commands that have an output file: the upload
                 Assert.Equal(new[] { "UP" }, MTStdDataExchange.DataInput.MTCommonDataInput
@@ -152,6 +208,9 @@ namespace ScaleAgentTests
                 run.Scale("S2", Port(silent), ScaleTypeEnum.bPro);
                 run.Commands("S1", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
                 run.Commands("S2", Cmd("CLEAR", ControlTypeEnum.DeleteAll, ""));
+                // a scale whose command file can't be read gets a row of its own when its error comes
+                run.Scale("BAD", Port(silent), ScaleTypeEnum.bPro);
+                File.WriteAllText(Path.Combine(run.Input, "BAD.xml"), "no commands");
                 ScaleAgent agent = run.Agent();
                 agent.Run(Path.Combine(run.Input, "ScaleList.xml"), Path.Combine(run.Output, "ScaleList.xml"), true, false);
 
@@ -162,10 +221,19 @@ namespace ScaleAgentTests
                 {
                     rows = (string[])form.Invoke((Func<string[]>)(() => form.Controls.OfType<CustomListView>().Single().Items
                         .Cast<ListViewItem>().Select(i => i.SubItems[0].Text + " " + i.SubItems[1].Text).ToArray()));
-                    return rows.Length == 2;
+                    return rows.Length == 3;
                 });
-                Assert.Equal(new[] { "S1 DOWN", "S2 CLEAR" }, rows.OrderBy(r => r));
+                Assert.Equal(new[] { "BAD ALL", "S1 DOWN", "S2 CLEAR" }, rows.OrderBy(r => r));
                 Thread.Sleep(1000);
+
+                // that row names no scale to stop
+                form.Invoke((Action)(() =>
+                {
+                    form.Controls.OfType<CustomListView>().Single().Items.Cast<ListViewItem>().Single(i => i.SubItems[0].Text == "BAD").Selected = true;
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Stop Scale").PerformClick();
+                }));
+                Thread.Sleep(500);
+                Assert.False(Ended(run, "S1") || Ended(run, "S2"));
 
                 // the selected row's scale first, then all
                 form.Invoke((Action)(() =>
@@ -245,9 +313,11 @@ namespace ScaleAgentTests
                     blocking.Run(false, true);
                     Assert.True(blocking.GetResult());
                     Assert.True(File.Exists(Path.Combine(data, "Output", "S1.xml")));
+                    // the agent that has finished stops, and runs again
+                    blocking.Stop();
 
                     File.Delete(Path.Combine(data, "Output", "S1.xml"));
-                    ScaleAgent background = run.Agent();
+                    ScaleAgent background = blocking;
                     background.Run();
                     WaitFor(() => run.Events.Count(e => e == "TransferComplete") == 2);
                     Assert.True(background.GetResult());
@@ -306,9 +376,12 @@ namespace ScaleAgentTests
                 run.Scale("UNLISTED", net.Port, ScaleTypeEnum.NetDevice);
                 run.Scale("NOFILE", bpro.Port, ScaleTypeEnum.bPro);
                 run.Data("PLU", Plu(1, "Apple", 12.5m));
-                run.Commands("CLOSED", Cmd("DOWN", ControlTypeEnum.Update, "PLU"));
+                run.Data("PLU2", Plu(2, "Pear", 8.9m));
+                run.Commands("CLOSED", Cmd("DOWN", ControlTypeEnum.Update, "PLU"), Cmd("GONE", ControlTypeEnum.Update, "MISSING"),
+                    Cmd("DOWN2", ControlTypeEnum.Update, "PLU2"));
                 run.Commands("UNLISTED", Cmd("DOWN", ControlTypeEnum.ClearAndUpdate, "PLU"));
-                run.Commands("NOFILE", Cmd("DOWN", ControlTypeEnum.Update, "MISSING"));
+                // bPro has no A005 converter
+                run.Commands("NOFILE", Cmd("DOWN", ControlTypeEnum.Update, "MISSING"), AgentRun.Command("NOCONV", "MT_CMD_A005", ControlTypeEnum.All, ""));
                 DateTime start = DateTime.Now;
                 run.Run();
 
@@ -316,8 +389,12 @@ namespace ScaleAgentTests
                 Assert.Contains("Error CLOSED ALL ConnectError", run.Events);
                 Assert.Contains("Error UNLISTED ALL ScaleTypeError", run.Events);
                 Assert.Contains("Error NOFILE DOWN FileError", run.Events);
+                Assert.Contains("Error NOFILE NOCONV ProgramError", run.Events);
                 Assert.False(run.Result);
                 Assert.Equal(1, run.Read<MT_CMD_A001>("PLU").Single().PLUNo);
+                // the answer lists the downloads whose data goes back, past one that has no data file
+                Assert.Equal(new[] { "DOWN", "DOWN2" }, MTStdDataExchange.DataInput.MTCommonDataInput
+                    .CommandInput(Path.Combine(run.Output, "CLOSED.xml")).Items.Select(c => c.CommandID));
                 Assert.DoesNotContain(net.Lines, l => l.Contains("A001"));
             }
         }
@@ -325,10 +402,13 @@ namespace ScaleAgentTests
         [Fact]
         public void DeleteDeleteAllAndClearAndUpdateChangeWhatTheScaleHolds()
         {
+            TcpListener lost = Dropping();
             using (Sim sim = new Sim("bPro"))
             {
                 AgentRun run = new AgentRun();
                 run.Scale("S1", sim.Port, ScaleTypeEnum.bPro);
+                run.Scale("LOST", Port(lost), ScaleTypeEnum.bPro);
+                run.Commands("LOST", Cmd("DALL", ControlTypeEnum.DeleteAll, ""));
                 run.Data("PLU", Plu(1, "Apple", 1m), Plu(2, "Pear", 2m), Plu(3, "Plum", 3m));
                 run.Data("PEAR", Plu(2, "Pear", 2m));
                 run.Data("NEW", Plu(7, "Kiwi", 7m));
@@ -348,7 +428,10 @@ namespace ScaleAgentTests
                 Assert.Equal(new[] { 7 }, run.Read<MT_CMD_A001>("ASK2").Select(p => p.PLUNo));
                 Assert.False(File.Exists(Path.Combine(run.Output, "ASK3.xml")));
                 Assert.Contains("Complete S1 UP3 0/0/0", run.Events);
+                // a delete-all whose retries run out is one failure, not also a success
+                Assert.Contains("Complete LOST DALL 1/0/1", run.Events);
             }
+            lost.Stop();
         }
 
         [Fact]
