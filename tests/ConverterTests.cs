@@ -56,7 +56,7 @@ namespace ScaleAgentTests
         }
 
         /// <summary>Runs a download (and an upload where fields are named) of one record; gives the stand-in's lines and the uploaded records.</summary>
-        static Array Run(string converter, bool upload, out string[] lines, Action<Sim> seed = null)
+        static Array Run(string converter, bool upload, out string[] lines, Action<Sim> seed = null, object item = null)
         {
             string command, model, cod;
             Parse(converter, out command, out model, out cod);
@@ -69,7 +69,7 @@ namespace ScaleAgentTests
                 List<MTStdCommand> commands = new List<MTStdCommand>();
                 if (seed == null)
                 {
-                    Data(run, entity, "DOWN", Item(converter, entity));
+                    Data(run, entity, "DOWN", item ?? Item(converter, entity));
                     commands.Add(AgentRun.Command("DOWN", command, ControlTypeEnum.Update, "DOWN"));
                 }
                 if (upload)
@@ -104,7 +104,7 @@ namespace ScaleAgentTests
 
         public static readonly object[][] RoundTrips =
         {
-            new object[] { "MT_CMD_A001_8442", 96, ".BestDate .ChangePrice .Discount .GroupNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUName[1].TypeValue .PLUNo .Price[0].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
+            new object[] { "MT_CMD_A001_8442", 96, ".BestDate .ChangePrice .Discount .ETNo .GroupNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUName[1].TypeValue .PLUNo .Price[0].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_bPro", 424, ".BestDate .ByCount .ChangePrice .DepartNo .Discount .ETNo .FixWeight .GroupNo .ItemNo .LabelNo[4].TypeValue .LabelNo[5].TypeValue .NFNo .PLUName[6].TypeValue .PLUName[7].TypeValue .PLUNo .Price[4].TypeValue .Price[5].TypeValue .PriceMethod .PriceRuleNo .PrintOut[2].TypeValue .PrintOut[3].TypeValue .PrintOut[4].TypeValue .SANo .SafeHanding .SellDate .StoreLogoID .TareNo" },
             new object[] { "MT_CMD_A001_RL00", 68, ".BestDate .ChangePrice .Discount .ETNo .GroupNo .LabelNo[1].TypeValue .PLUName[2].TypeValue .PLUNo .Price[1].TypeValue .PriceMethod .RETRO .SANo .SellDate .TareNo" },
             new object[] { "MT_CMD_A001_RL00_BRARITO", 88, ".BestDate .ChangePrice .Discount .ETNo .GroupNo .LabelNo[0].TypeValue .PLUName[0].TypeValue .PLUNo .Price[0].TypeValue .PriceMethod .RETRO .SANo .SellDate .SpMode .SpPrice .TareNo" },
@@ -208,7 +208,7 @@ namespace ScaleAgentTests
         /// <summary>
         /// Reports and sales records that only the scale writes: the stand-in is given a record (bytes 0x20 +
         /// (7i + k) mod 0x5F, with the overrides), or one per '|' of the overrides, and the upload must decode it: u8,
-        /// i16, i32, cents (i32 / 100), textN and bytesN at offsets, or a plain value; [k]. names the k-th record.
+        /// i16, i32, cents (i32 / 100), textN, ucsN (UTF-16) and bytesN at offsets, or a plain value; [k]. names the k-th record.
         /// </summary>
         public static readonly object[][] Reports =
         {
@@ -217,7 +217,7 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A018_bPro", 168, "0=01 52=00000000 104=00000000 156=00000000", ".PromReportData.PaperType=u8@0 .PromReportData.Month=u8@2 .PromReportData.PluNo=i32@4 .PromReportData.TotalPrice=i32@8 .PromReportData.PluData[1].PluData.Sum=cents@112" },
             new object[] { "MT_CMD_A019_RL00_ElraNia", 108, "", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62" },
             new object[] { "MT_CMD_A019_torvaTor_AlroLin", 200, "", ".TradeDetails[0].DepartNo=i16@4 .TradeDetails[0].ScaleNo=i16@6 .TradeDetails[0].SellType=u8@16 .TradeDetails[0].PluType=u8@17 .TradeDetails[0].BedMode=i16@36" },
-            new object[] { "MT_CMD_A019_torvaTor_ElraNia", 126, "84=0000", ".TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@56 .TradeDetails[0].CurrentPrice=cents@60 .TradeDetails[0].TotalPrice=cents@68" },
+            new object[] { "MT_CMD_A019_torvaTor_ElraNia", 126, "84=0000", ".TradeDetails[0].ArticleName=ucs32@24 .TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@56 .TradeDetails[0].CurrentPrice=cents@60 .TradeDetails[0].TotalPrice=cents@68" },
             new object[] { "MT_CMD_A020_I15", 102, "40=000000000000000000", ".TradeDetails[0].ArticleName=text19@21 .TradeDetails[0].PluNo=i32@4 .TradeDetails[0].OldPrice=cents@50 .TradeDetails[0].CurrentPrice=cents@54 .TradeDetails[0].TotalPrice=cents@62 .TradeDetails[0].Seller=i16@74 .TradeDetails[0].ScaleNo=i16@76" },
             new object[] { "MT_CMD_A024_bPro", 168, "0=01 52=00000000 104=00000000 156=00000000", ".ReportData.Year=u8@1 .ReportData.PluNo=i32@4 .ReportData.Totaldisc=i32@8 .ReportData.PluData[0].PluData.Counts=i32@56 .ReportData.PluData[2].PluData.Sum=cents@164" },
             new object[] { "MT_CMD_A025_bPro", 928, "0=01", ".ReportData.Year=u8@1 .ReportData.WeekData[0].ThisValues=cents@24 .ReportData.WeekData[5].LastValues=cents@168 .ReportData.WeekData[6].ThisValues=cents@192" },
@@ -244,6 +244,7 @@ namespace ScaleAgentTests
             string kind = spec.Split('@')[0];
             int at = int.Parse(spec.Split('@')[1]);
             if (kind.StartsWith("text")) return Encoding.ASCII.GetString(record, at, int.Parse(kind.Substring(4)));
+            if (kind.StartsWith("ucs")) return Encoding.Unicode.GetString(record, at, int.Parse(kind.Substring(3)));
             if (kind.StartsWith("bytes")) return BitConverter.ToString(record, at, int.Parse(kind.Substring(5)));
             switch (kind)
             {
@@ -274,6 +275,78 @@ namespace ScaleAgentTests
                 string path = (field.StartsWith("[") ? "" : "[0]") + field.Split('=')[0];
                 Assert.True(read.ContainsKey(path), converter + " did not read " + path);
                 Assert.Equal(converter + path + "=" + Norm(Expected(records[path[1] - '0'], field.Split('=')[1])), converter + path + "=" + Norm(read[path]));
+            }
+        }
+
+        /// <summary>
+        /// Texts of as many Chinese characters as their field has bytes, so longer in bytes under a multi-byte default
+        /// encoding (Mono's UTF-8, a Chinese code page): the field takes the text's first bytes, the record keeps its
+        /// size, and where the converter reads back, the round trip's other fields keep their values.
+        /// </summary>
+        public static readonly object[][] LongTexts =
+        {
+            new object[] { "MT_CMD_A001_8442", ".PLUName[0].TypeValue=28 .PLUName[1].TypeValue=28" },
+            new object[] { "MT_CMD_A001_RL00", ".PLUName[2].TypeValue=28" },
+            new object[] { "MT_CMD_A005_I15", ".RunningText=100" },
+            new object[] { "MT_CMD_A005_RL00", ".RunningText=100" },
+            new object[] { "MT_CMD_A006_RL00", ".AdvText=60" },
+            new object[] { "MT_CMD_A029_RL00", ".FormatText=40" },
+            new object[] { "MT_CMD_A038_RL00", ".Password=20" },
+        };
+
+        [Theory, MemberData(nameof(LongTexts))]
+        public void TextLongerInBytesThanItsFieldFillsTheField(string converter, string texts)
+        {
+            object[] roundTrip = RoundTrips.FirstOrDefault(r => (string)r[0] == converter);
+            object item = Item(converter, Entity(converter.Substring(0, 11)));
+            Dictionary<string, string> expected = Fill.Flat(item);
+            foreach (string text in texts.Split(' '))
+            {
+                string field = text.Split('=')[0];
+                int size = int.Parse(text.Split('=')[1]);
+                string value = new string(Enumerable.Range(0, size).Select(i => "秤台标签价格"[i % 6]).ToArray());
+                Fill.Set(item, field, value);
+                expected[field] = Encoding.Default.GetString(Encoding.Default.GetBytes(value), 0, size);
+            }
+            string[] lines;
+            Array up = Run(converter, roundTrip != null, out lines, null, item);
+            AssertWrite(lines, converter.Substring(7, 4), roundTrip != null ? (int)roundTrip[1] : (int)Downloads.First(r => (string)r[0] == converter)[2]);
+            if (up == null) return;
+            Dictionary<string, string> read = Fill.Flat(up.GetValue(0));
+            foreach (string field in ((string)roundTrip[2]).Split(' '))
+                Assert.Equal(converter + field + "=" + expected[field], converter + field + "=" + read[field]);
+        }
+
+        /// <summary>
+        /// A055 on I15: the condition group goes in blocks of 20 items (block number, group kind, then ID and PLU number
+        /// per item), once as conditions and once as results; each item lands once, in its own slot, and a full last
+        /// block is sent too.
+        /// </summary>
+        [Theory]
+        [InlineData(40)]
+        [InlineData(41)]
+        public void PromotionGroupGoesInBlocksOfTwentyItems(int items)
+        {
+            using (Sim sim = new Sim("I15"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", sim.Port, ScaleTypeEnum.I15);
+                run.Data("PROMO", new MT_CMD_A055
+                {
+                    ID = 3, BeginDate = Fill.Time, EndDate = Fill.Time,
+                    ConditionGroup = Enumerable.Range(0, items).Select(i => new PromotionGroup { PluNo = 100 + i }).ToArray()
+                });
+                run.Commands("S1", AgentRun.Command("DOWN", "MT_CMD_A055", ControlTypeEnum.Update, "PROMO"));
+                run.Run();
+
+                Assert.True(run.Result, string.Join("\n", run.Events));
+                List<byte[]> blocks = Frames.Read(sim.Port, 0x039B).Where(b => b.Length == 164).ToList();
+                foreach (short kind in new short[] { 0, 1 })
+                {
+                    IEnumerable<int> plus = blocks.Where(b => BitConverter.ToInt16(b, 2) == kind).OrderBy(b => BitConverter.ToInt16(b, 0))
+                        .SelectMany(b => Enumerable.Range(0, 20).Select(k => BitConverter.ToInt32(b, 8 + k * 8))).Where(p => p != 0);
+                    Assert.Equal(Enumerable.Range(100, items), plus);
+                }
             }
         }
 

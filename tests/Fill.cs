@@ -61,6 +61,22 @@ namespace ScaleAgentTests
             return o;
         }
 
+        /// <summary>Sets the leaf at a path of Flat's form, whose list elements are keyed by their TypeID.</summary>
+        public static void Set(object o, string path, object value)
+        {
+            string[] steps = path.Substring(1).Split('.');
+            for (int s = 0; s < steps.Length - 1; s++)
+            {
+                o = o.GetType().GetProperty(steps[s].Split('[')[0]).GetValue(o);
+                if (steps[s].Contains("["))
+                {
+                    int key = int.Parse(steps[s].Split('[')[1].TrimEnd(']'));
+                    o = ((IList)o).Cast<object>().First(e => Convert.ToInt32(e.GetType().GetProperty("TypeID").GetValue(e)) == key);
+                }
+            }
+            o.GetType().GetProperty(steps[steps.Length - 1]).SetValue(o, value);
+        }
+
         /// <summary>path = value for every leaf; list elements keyed by their TypeID where they have one.</summary>
         public static Dictionary<string, string> Flat(object o)
         {

@@ -35,12 +35,14 @@ namespace GarsaVik.MT_CMD_A001
                 if (pluName.TypeID == PLUDescTypeEnum.Cashier)
                 {
                     len = pluName.TypeValue.Length < 28 ? pluName.TypeValue.Length : 28;
-                    Encoding.Default.GetBytes(pluName.TypeValue.Substring(0, len)).CopyTo(retData, 17);
+                    byte[] nameBytes = Encoding.Default.GetBytes(pluName.TypeValue.Substring(0, len));
+                    Array.Copy(nameBytes, 0, retData, 17, Math.Min(nameBytes.Length, 28));
                 }
                 if (pluName.TypeID == PLUDescTypeEnum.Print)
                 {
                     len = pluName.TypeValue.Length < 28 ? pluName.TypeValue.Length : 28;
-                    Encoding.Default.GetBytes(pluName.TypeValue.Substring(0, len)).CopyTo(retData, 45);
+                    byte[] nameBytes = Encoding.Default.GetBytes(pluName.TypeValue.Substring(0, len));
+                    Array.Copy(nameBytes, 0, retData, 45, Math.Min(nameBytes.Length, 28));
                 }
             }
 
@@ -67,7 +69,8 @@ namespace GarsaVik.MT_CMD_A001
             if (scaledata.CountType == PLUCountTypeEnum.Normal && scaledata.PriceMethod == PriceMethodEnum.ByAmount)
             {
                 len = scaledata.Unit.Length < 4 ? scaledata.Unit.Length : 4;
-                Encoding.Default.GetBytes(scaledata.Unit.Substring(0, len)).CopyTo(retData, 82);
+                byte[] unitBytes = Encoding.Default.GetBytes(scaledata.Unit.Substring(0, len));
+                Array.Copy(unitBytes, 0, retData, 82, Math.Min(unitBytes.Length, 4));
             }
             else
             {
@@ -144,7 +147,7 @@ namespace GarsaVik.MT_CMD_A001
 
             rtData.BestDate = BitConverter.ToUInt16(databuf, 90);
             rtData.SellDate = BitConverter.ToUInt16(databuf, 92);
-            rtData.NFNo = BitConverter.ToUInt16(databuf, 94); 
+            rtData.ETNo = BitConverter.ToUInt16(databuf, 94); 
 
             transferParam.NextData = new MT_CMD_A001();
             transferParam.NextData.PLUNo = rtData.PLUNo + 1;

@@ -42,7 +42,8 @@ namespace GarsaVik.MT_CMD_A001
                 if (desc.TypeID == PLUDescTypeEnum.Root)
                 {
                     len = desc.TypeValue.Length < 28 ? desc.TypeValue.Length : 28;
-                    Encoding.Default.GetBytes(desc.TypeValue.Substring(0, len)).CopyTo(buffer, 17);
+                    byte[] nameBytes = Encoding.Default.GetBytes(desc.TypeValue.Substring(0, len));
+                    Array.Copy(nameBytes, 0, buffer, 17, Math.Min(nameBytes.Length, 28));
                     break;
                 }
             }
@@ -70,7 +71,8 @@ namespace GarsaVik.MT_CMD_A001
             if (scaledata.CountType == PLUCountTypeEnum.wupin && scaledata.PriceMethod == PriceMethodEnum.Count)
             {
                 len = scaledata.Unit.Length < 4 ? scaledata.Unit.Length : 4;
-                Encoding.Default.GetBytes(scaledata.Unit.Substring(0,len)).CopyTo(buffer, 54);
+                byte[] unitBytes = Encoding.Default.GetBytes(scaledata.Unit.Substring(0,len));
+                Array.Copy(unitBytes, 0, buffer, 54, Math.Min(unitBytes.Length, 4));
             }
             else
             {

@@ -19,7 +19,8 @@ namespace GarsaVik.MT_CMD_A005
                 return dst;
             }
             int length = (scaledata.RunningText.Length < 100) ? scaledata.RunningText.Length : 100;
-            Encoding.Default.GetBytes(scaledata.RunningText.Substring(0, length)).CopyTo(dst, 0);
+            byte[] textBytes = Encoding.Default.GetBytes(scaledata.RunningText.Substring(0, length));
+            Array.Copy(textBytes, 0, dst, 0, Math.Min(textBytes.Length, 100));
             return dst;
         }
 

@@ -23,7 +23,8 @@ namespace GarsaVik.MT_CMD_A005
 				return datasend;
 
 			int textlen = scaledata.RunningText.Length < 100 ? scaledata.RunningText.Length : 100;
-			Encoding.Default.GetBytes( scaledata.RunningText.Substring( 0, textlen ) ).CopyTo( datasend, 0 );
+			byte[] textBytes = Encoding.Default.GetBytes( scaledata.RunningText.Substring( 0, textlen ) );
+			Array.Copy( textBytes, 0, datasend, 0, Math.Min( textBytes.Length, 100 ) );
 			return datasend;
 		}
 

@@ -25,8 +25,10 @@ namespace GarsaVik.MT_CMD_A006
             }
             BitConverter.GetBytes((Int16)scaledata.AdvNo).CopyTo(buffer, 0);
             {
-                int advLen = scaledata.AdvText.Length < 60 ? scaledata.AdvText.Length : 60;
-                Encoding.Default.GetBytes(scaledata.AdvText.Substring(0, advLen)).CopyTo(buffer, 2);
+                string advText = "" + scaledata.AdvText;
+                int advLen = advText.Length < 60 ? advText.Length : 60;
+                byte[] advBytes = Encoding.Default.GetBytes(advText.Substring(0, advLen));
+                Array.Copy(advBytes, 0, buffer, 2, Math.Min(advBytes.Length, 60));
             }
             return buffer;
         }

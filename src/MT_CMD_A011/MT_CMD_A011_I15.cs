@@ -39,7 +39,7 @@ namespace GarsaVik.MT_CMD_A011
             BitConverter.GetBytes(scaledata.StoreNo).CopyTo(buffer, 0);
             BitConverter.GetBytes((Int16)scaledata.StoreAttribute).CopyTo(buffer, 4);
             int length = scaledata.StoreName.Length < 20 ? scaledata.StoreName.Length : 20;
-            byte[] nameBytes = Encoding.Default.GetBytes(scaledata.StoreName.Substring(0, length));
+            byte[] nameBytes = Encoding.Default.GetBytes(scaledata.StoreName.Substring(0, length).Replace(strBr, strEnter));
             Array.Copy(nameBytes, 0, buffer, 6, Math.Min(nameBytes.Length, 20));
 
             return buffer;

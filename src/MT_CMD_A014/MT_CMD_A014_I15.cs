@@ -56,7 +56,7 @@ namespace GarsaVik.MT_CMD_A014
             command.Barcodeformat = Encoding.Default.GetString(result, 2, 18).Trim('\0');
 
             transferParam.NextData = new MTStdDataExchange.Entity.MT_CMD_A014();
-            transferParam.NextData.Itemno = command.Itemno + 1;
+            transferParam.NextData.Barcodeno = command.Barcodeno + 1;
             transferParam.Finished = false;
             return command;
         }

@@ -78,7 +78,7 @@ namespace GarsaVik.MT_CMD_A019
             detail.PluNo = System.BitConverter.ToInt32(data, 4);
             detail.ArticleNo = System.Text.Encoding.Default.GetString(data, 8, 13);
             detail.ArticleName = System.Text.Encoding.Default.GetString(data, 21, 28);
-            if (detail.ArticleName.IndexOf("\0") > 0) detail.ArticleName = detail.ArticleName.Substring(0, detail.ArticleName.IndexOf("\0"));
+            if (detail.ArticleName.IndexOf("\0") >= 0) detail.ArticleName = detail.ArticleName.Substring(0, detail.ArticleName.IndexOf("\0"));
 
             detail.OldPrice = (decimal)System.BitConverter.ToInt32(data, 50) / (decimal)Math.Pow(10, this.Command.DecimalDigits);
             detail.CurrentPrice = (decimal)System.BitConverter.ToInt32(data, 54) / (decimal)Math.Pow(10, this.Command.DecimalDigits);

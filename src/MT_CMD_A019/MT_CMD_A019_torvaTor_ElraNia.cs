@@ -70,8 +70,8 @@ namespace GarsaVik.MT_CMD_A019
                 details.SeqNr = (int)temp & 0x1FF;
                 details.PluNo = BitConverter.ToInt32(bodyBytes, 4);
                 details.ArticleNo = Encoding.Default.GetString(bodyBytes, 8, 13);
-                details.ArticleName = Encoding.Unicode.GetString(bodyBytes, 24, 16);
-                if (details.ArticleName.IndexOf("\0") > 0)
+                details.ArticleName = Encoding.Unicode.GetString(bodyBytes, 24, 32);
+                if (details.ArticleName.IndexOf("\0") >= 0)
                 {
                     details.ArticleName = details.ArticleName.Substring(0, details.ArticleName.IndexOf("\0"));
                 }
@@ -101,12 +101,12 @@ namespace GarsaVik.MT_CMD_A019
                 details.PluType = bodyBytes[86];
                 details.PaperType = bodyBytes[87];
                 details.ShopNum = Encoding.Default.GetString(bodyBytes, 88, 6);
-                if (details.ShopNum.IndexOf("\0") > 0)
+                if (details.ShopNum.IndexOf("\0") >= 0)
                 {
                     details.ShopNum = details.ShopNum.Substring(0, details.ShopNum.IndexOf("\0"));
                 }
                 details.TraceCode = Encoding.Default.GetString(bodyBytes, 94, 20);
-                if (details.TraceCode.IndexOf("\0") > 0)
+                if (details.TraceCode.IndexOf("\0") >= 0)
                 {
                     details.TraceCode = details.TraceCode.Substring(0, details.TraceCode.IndexOf("\0"));
                 }

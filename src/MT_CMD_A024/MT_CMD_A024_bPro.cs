@@ -39,7 +39,7 @@ namespace GarsaVik.MT_CMD_A024
         {
             
             transferParam.FinishChar = unchecked((short)0xC000);
-            transferParam.DataLength = 9;
+            transferParam.DataLength = 168;
 
             byte[] data;
             var validResult = VerifyData(scaledata, size, out data, ref transferParam);

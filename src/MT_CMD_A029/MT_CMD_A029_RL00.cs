@@ -25,7 +25,8 @@ namespace GarsaVik.MT_CMD_A029
 			BitConverter.GetBytes( scaledata.FormatNo ).CopyTo( datasend, 0 );
 
 			int textlen = scaledata.FormatText.Length < 40 ? scaledata.FormatText.Length : 40;
-			Encoding.Default.GetBytes( scaledata.FormatText.Substring( 0, textlen ) ).CopyTo( datasend, 2 );
+			byte[] textBytes = Encoding.Default.GetBytes( scaledata.FormatText.Substring( 0, textlen ) );
+			Array.Copy( textBytes, 0, datasend, 2, Math.Min( textBytes.Length, 40 ) );
 			return datasend;
 		}
 

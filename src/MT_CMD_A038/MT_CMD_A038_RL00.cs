@@ -35,7 +35,8 @@ namespace GarsaVik.MT_CMD_A038
             byts[0] = System.BitConverter.GetBytes(scaledata.PasswordType)[0];
             byts[1] = System.BitConverter.GetBytes(scaledata.SubCode)[0];
             int len = (scaledata.Password.Length < 20 ? scaledata.Password.Length : 20);
-            System.Text.Encoding.Default.GetBytes(scaledata.Password.Substring(0, len)).CopyTo(byts, 2);
+            byte[] passwordBytes = System.Text.Encoding.Default.GetBytes(scaledata.Password.Substring(0, len));
+            System.Array.Copy(passwordBytes, 0, byts, 2, System.Math.Min(passwordBytes.Length, 20));
             return byts;
         }
         public override byte[] Delete(MTStdDataExchange.Entity.MT_CMD_A038 scaledata, int from, int to)

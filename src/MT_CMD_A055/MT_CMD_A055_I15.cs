@@ -96,14 +96,17 @@ namespace GarsaVik.MT_CMD_A055
 
                     if (j % 20 == 0)
                     {
-                        System.BitConverter.GetBytes(scaledata.ID).CopyTo(Data_9230, 156);
-                        System.BitConverter.GetBytes(condgroup.PluNo).CopyTo(Data_9230, 160);
+                        // 每块20条: 先发出满的上一块, 本条是新一块的第一条
                         byte[] Data_9234;
                         if (!AssemblyData(Data_9230, 1, GetControl(ControlTypeEnum.New), 923, out Data_9234))
                         {
                             return new List<byte[]>();
                         }
                         scaledatas.Add(Data_9234);
+                        Data_9230 = new byte[164];
+                        System.BitConverter.GetBytes((short)(j / 20)).CopyTo(Data_9230, 0);
+                        System.BitConverter.GetBytes(scaledata.ID).CopyTo(Data_9230, 4);
+                        System.BitConverter.GetBytes(condgroup.PluNo).CopyTo(Data_9230, 8);
                     }
                     else
                     {
@@ -114,7 +117,7 @@ namespace GarsaVik.MT_CMD_A055
                     }
                 }
 
-                if (scaledata.ConditionGroup.Length % 20 > 0)
+                if (scaledata.ConditionGroup.Length > 0)      // 最后一块, 满20条也要发出
                 {
                     byte[] Data_9231;
                     if (!AssemblyData(Data_9230, 1, GetControl(ControlTypeEnum.New), 923, out Data_9231))
@@ -140,14 +143,17 @@ namespace GarsaVik.MT_CMD_A055
 
                     if (j % 20 == 0)
                     {
-                        System.BitConverter.GetBytes(scaledata.ID * 100 + scaledata.ID).CopyTo(Data_9231_0, 156);
-                        System.BitConverter.GetBytes(condgroup.PluNo).CopyTo(Data_9231_0, 160);
                         byte[] Data_9234;
                         if (!AssemblyData(Data_9231_0, 1, GetControl(ControlTypeEnum.New), 923, out Data_9234))
                         {
                             return new List<byte[]>();
                         }
                         scaledatas.Add(Data_9234);
+                        Data_9231_0 = new byte[164];
+                        System.BitConverter.GetBytes((short)(j / 20)).CopyTo(Data_9231_0, 0);
+                        System.BitConverter.GetBytes((short)1).CopyTo(Data_9231_0, 2);
+                        System.BitConverter.GetBytes(scaledata.ID * 100 + scaledata.ID).CopyTo(Data_9231_0, 4);
+                        System.BitConverter.GetBytes(condgroup.PluNo).CopyTo(Data_9231_0, 8);
                     }
                     else
                     {
@@ -158,7 +164,7 @@ namespace GarsaVik.MT_CMD_A055
                     }
                 }
 
-                if (scaledata.ConditionGroup.Length % 20 > 0)
+                if (scaledata.ConditionGroup.Length > 0)      // 最后一块, 满20条也要发出
                 {
                     byte[] Data_9231_1;
                     if (!AssemblyData(Data_9231_0, 1, GetControl(ControlTypeEnum.New), 923, out Data_9231_1))
