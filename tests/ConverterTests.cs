@@ -292,6 +292,12 @@ namespace ScaleAgentTests
             new object[] { "MT_CMD_A006_RL00", ".AdvText=60" },
             new object[] { "MT_CMD_A029_RL00", ".FormatText=40" },
             new object[] { "MT_CMD_A038_RL00", ".Password=20" },
+            new object[] { "MT_CMD_C001_I15", ".PLUName[9].TypeValue=28" },
+            new object[] { "MT_CMD_C002_I15", ".Name=20" },
+            new object[] { "MT_CMD_C003_RL00", ".ShopName=40" },
+            new object[] { "MT_CMD_C006_RL00", ".TraceText=20" },
+            new object[] { "MT_CMD_C008_RL00", ".ShopNo=6" },
+            new object[] { "MT_CMD_C020_torvaTor", ".BatchNo=20" },
         };
 
         [Theory, MemberData(nameof(LongTexts))]
@@ -348,6 +354,53 @@ namespace ScaleAgentTests
                     Assert.Equal(Enumerable.Range(100, items), plus);
                 }
             }
+        }
+
+        /// <summary>The record that a download of one C007 trace leaves on a torvaTor stand-in for a COD name.</summary>
+        static byte[] TraceRecord(string cod, MT_CMD_C007 trace)
+        {
+            using (Sim sim = new Sim("torvaTor"))
+            {
+                AgentRun run = new AgentRun();
+                run.Scale("S1", sim.Port, ScaleTypeEnum.torvaTor, cod);
+                run.Data("TRACE", trace);
+                run.Commands("S1", AgentRun.Command("DOWN", "MT_CMD_C007", ControlTypeEnum.Update, "TRACE"));
+                run.Run();
+                return Frames.Read(sim.Port, 0xC007).Single();
+            }
+        }
+
+        /// <summary>
+        /// C007 on torvaTor: a batch number of as many Chinese characters as its field has bytes fills the field with its
+        /// first bytes, and the bytes after it, which the record leaves empty here, stay empty.
+        /// </summary>
+        [Theory]
+        [InlineData("BeiJingMideRen", 56, 20, 76)]
+        [InlineData("AlroLin", 58, 16, 78)]
+        public void BatchNumberLongerInBytesThanItsFieldStaysInIt(string cod, int at, int size, int empty)
+        {
+            string batch = new string('批', size);
+            byte[] record = TraceRecord(cod, new MT_CMD_C007 { BatchNo = batch, GenerateTime = Fill.Time, FinalTime = Fill.Time });
+            Assert.Equal(Encoding.Default.GetBytes(batch).Take(size), record.Skip(at).Take(size));
+            Assert.All(record.Skip(empty).Take(2 * size), b => Assert.Equal(0, b));
+        }
+
+        /// <summary>
+        /// C007 on torvaTor for BeiJingMideRen: each of the two times is packed into 32 bits (seconds / 2, minute, hour,
+        /// day - 1, month - 1, two-digit year), midnight and seconds past 31 included.
+        /// </summary>
+        [Fact]
+        public void TraceTimesArePackedFieldByField()
+        {
+            byte[] record = TraceRecord("BeiJingMideRen", new MT_CMD_C007
+            {
+                GenerateTime = new DateTime(2026, 12, 11, 0, 0, 0), FinalTime = new DateTime(2026, 12, 31, 23, 59, 58)
+            });
+            Assert.Equal(new[] { "26 12 11 0 0 0", "26 12 31 23 59 58" }, new[] { 36, 40 }.Select(at =>
+            {
+                uint t = BitConverter.ToUInt32(record, at);
+                return string.Join(" ", t >> 25, (t >> 21 & 0xF) + 1, (t >> 16 & 0x1F) + 1, t >> 11 & 0x1F, t >> 5 & 0x3F, (t & 0x1F) * 2);
+            }));
         }
 
         [Theory]

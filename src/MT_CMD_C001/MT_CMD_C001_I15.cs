@@ -24,7 +24,8 @@ namespace GarsaVik.MT_CMD_C001
             System.BitConverter.GetBytes(scaledata.PLUNo).CopyTo(result, 0);
             // 國際碼(ItemNo) 只取13byte
             int length = scaledata.ItemNo.Length < 13 ? scaledata.ItemNo.Length : 13;
-            System.Text.Encoding.Default.GetBytes(scaledata.ItemNo.Substring(0, length)).CopyTo(result, 4);
+            byte[] itemNoBytes = System.Text.Encoding.Default.GetBytes(scaledata.ItemNo.Substring(0, length));
+            System.Array.Copy(itemNoBytes, 0, result, 4, System.Math.Min(itemNoBytes.Length, 13));
             // 商品名稱
             foreach (var plu in scaledata.PLUName)
             {
@@ -32,7 +33,8 @@ namespace GarsaVik.MT_CMD_C001
                 {
                     // 商品名稱 只取前28byte
                     length = plu.TypeValue.Length < 28 ? plu.TypeValue.Length : 28;
-                    System.Text.Encoding.Default.GetBytes(plu.TypeValue.Substring(0, length)).CopyTo(result, 17);
+                    byte[] nameBytes = System.Text.Encoding.Default.GetBytes(plu.TypeValue.Substring(0, length));
+                    System.Array.Copy(nameBytes, 0, result, 17, System.Math.Min(nameBytes.Length, 28));
                     break;
                 }
             }

@@ -22,7 +22,8 @@ namespace GarsaVik.MT_CMD_C002
             }
             buffer[0] = BitConverter.GetBytes(scaledata.ID)[0];
             int nameLen = scaledata.Name.Length < 20 ? scaledata.Name.Length : 20;
-            Encoding.Default.GetBytes(scaledata.Name.Substring(0, nameLen)).CopyTo(buffer, 1);
+            byte[] nameBytes = Encoding.Default.GetBytes(scaledata.Name.Substring(0, nameLen));
+            Array.Copy(nameBytes, 0, buffer, 1, Math.Min(nameBytes.Length, 20));
             return buffer;
         }
 

@@ -22,7 +22,8 @@ namespace GarsaVik.MT_CMD_C003
             int length = (scaledata.ICCardNo.Length < 0x12) ? scaledata.ICCardNo.Length : 0x12;
             Encoding.Default.GetBytes(scaledata.ICCardNo.Substring(0, length)).CopyTo(dst, 4);
             length = (scaledata.ShopName.Length < 40) ? scaledata.ShopName.Length : 40;
-            Encoding.Default.GetBytes(scaledata.ShopName.Substring(0, length)).CopyTo(dst, 0x16);
+            byte[] nameBytes = Encoding.Default.GetBytes(scaledata.ShopName.Substring(0, length));
+            Array.Copy(nameBytes, 0, dst, 0x16, Math.Min(nameBytes.Length, 40));
             return dst;
         }
 

@@ -27,7 +27,8 @@ namespace GarsaVik.MT_CMD_C006
 			BitConverter.GetBytes( (short)scaledata.TraceNo ).CopyTo( datasend, 4 );
 
 			int textlen = scaledata.TraceText.Length < 20 ? scaledata.TraceText.Length : 20;
-			Encoding.Default.GetBytes( scaledata.TraceText.Substring( 0, textlen ) ).CopyTo( datasend, 6 );
+			byte[] textBytes = Encoding.Default.GetBytes( scaledata.TraceText.Substring( 0, textlen ) );
+			Array.Copy( textBytes, 0, datasend, 6, Math.Min( textBytes.Length, 20 ) );
 			return datasend;
 		}
 

@@ -39,7 +39,8 @@ namespace GarsaVik.MT_CMD_C007
 
             //batch_no: N 16
             size = scaledata.BatchNo.Length < 16 ? scaledata.BatchNo.Length : 16;
-            System.Text.Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, size)).CopyTo(send, 58);
+            byte[] batchNoBytes = System.Text.Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, size));
+            Array.Copy(batchNoBytes, 0, send, 58, Math.Min(batchNoBytes.Length, 16));
 
             //produce_year_data:HEX 2
             send[74] = (byte)(scaledata.GenerateTime.Year / 100);

@@ -46,15 +46,16 @@ namespace GarsaVik.MT_CMD_C007
                 from = to;
                 to = dt;
             }
-            long lFrom = ((from.Day - 1) << 16) + ((from.Month - 1) << 21) + (Convert.ToInt32(from.ToString("yy")) << 25) + ((from.Hour - 1) << 11) + ((from.Minute - 1) << 5) + (from.Second - 1);
+            long lFrom = ((from.Day - 1) << 16) + ((from.Month - 1) << 21) + (Convert.ToInt32(from.ToString("yy")) << 25) + (from.Hour << 11) + (from.Minute << 5) + (from.Second / 2);
             BitConverter.GetBytes(lFrom).CopyTo(rels, 36);
-            long lTo = ((to.Day - 1) << 16) + ((to.Month - 1) << 21) + (Convert.ToInt32(to.ToString("yy")) << 25) + ((to.Hour - 1) << 11) + ((to.Minute - 1) << 5) + (to.Second - 1);
+            long lTo = ((to.Day - 1) << 16) + ((to.Month - 1) << 21) + (Convert.ToInt32(to.ToString("yy")) << 25) + (to.Hour << 11) + (to.Minute << 5) + (to.Second / 2);
             BitConverter.GetBytes(lTo).CopyTo(rels, 40);
             BitConverter.GetBytes((UInt32)Utility.TransWeight((double)scaledata.Weight, 10)).CopyTo(rels, 44);
             BitConverter.GetBytes((UInt32)Utility.TransWeight((double)scaledata.SaleWeight, 10)).CopyTo(rels, 48);
             BitConverter.GetBytes(scaledata.AllowSale == 0 ? 0 : 1).CopyTo(rels, 52);
             len = scaledata.BatchNo.Length < 20 ? scaledata.BatchNo.Length : 20;
-            Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, len)).CopyTo(rels, 56);
+            byte[] batchNoBytes = Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, len));
+            Array.Copy(batchNoBytes, 0, rels, 56, Math.Min(batchNoBytes.Length, 20));
             return rels;
         }
         #endregion

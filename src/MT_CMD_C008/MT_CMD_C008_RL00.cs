@@ -33,7 +33,8 @@ namespace GarsaVik.MT_CMD_C008
 
             BitConverter.GetBytes((short)1).CopyTo(rels, 0);
             int len = scaledata.ShopNo.Length < 6 ? scaledata.ShopNo.Length : 6;
-            Encoding.Default.GetBytes(scaledata.ShopNo.Substring(0, len)).CopyTo(rels, 2);
+            byte[] shopNoBytes = Encoding.Default.GetBytes(scaledata.ShopNo.Substring(0, len));
+            Array.Copy(shopNoBytes, 0, rels, 2, Math.Min(shopNoBytes.Length, 6));
             return rels;
         }
         #endregion

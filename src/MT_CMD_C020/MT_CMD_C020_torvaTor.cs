@@ -20,7 +20,8 @@ namespace GarsaVik.MT_CMD_C020
             }
             BitConverter.GetBytes((scaledata.Flag == 0) ? 0 : 1).CopyTo(dst, 0);
             int length = (scaledata.BatchNo.Length < 20) ? scaledata.BatchNo.Length : 20;
-            Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, length)).CopyTo(dst, 1);
+            byte[] batchNoBytes = Encoding.Default.GetBytes(scaledata.BatchNo.Substring(0, length));
+            Array.Copy(batchNoBytes, 0, dst, 1, Math.Min(batchNoBytes.Length, 20));
             return dst;
         }
     }
