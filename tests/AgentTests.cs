@@ -110,7 +110,11 @@ namespace ScaleAgentTests
             {
                 // the events are read only on a time-out, and under their lock: the agent's threads add to them
                 if (DateTime.Now >= end)
-                    lock (run == null ? new object() : run.Events) Assert.True(false, "timed out" + (run == null ? "" : ": " + string.Join("\n", run.Events)));
+                {
+                    string events = "";
+                    if (run != null) lock (run.Events) events = ": " + string.Join("\n", run.Events);
+                    Assert.Fail("timed out" + events);
+                }
                 Thread.Sleep(50);
             }
         }
@@ -317,10 +321,9 @@ namespace ScaleAgentTests
                     blocking.Stop();
 
                     File.Delete(Path.Combine(data, "Output", "S1.xml"));
-                    ScaleAgent background = blocking;
-                    background.Run();
+                    blocking.Run();
                     WaitFor(() => run.Events.Count(e => e == "TransferComplete") == 2);
-                    Assert.True(background.GetResult());
+                    Assert.True(blocking.GetResult());
                     Assert.True(File.Exists(Path.Combine(data, "Output", "S1.xml")));
                 }
             }
