@@ -90,9 +90,9 @@ namespace GarsaVik
 
                 _scaleSettings.Load(this.GetType().Assembly.GetManifestResourceStream(this.GetType().Namespace + ".ScaleType.xml"));
 
-                //rh_EN: load scale type
-                XmlNode rh_EN = _scaleSettings.SelectSingleNode("Config/ScaleType");
-                foreach (XmlNode item in rh_EN.ChildNodes)
+                // load scale type
+                XmlNode scaleTypeNode = _scaleSettings.SelectSingleNode("Config/ScaleType");
+                foreach (XmlNode item in scaleTypeNode.ChildNodes)
                 {
                     if (!_scaleTypeList.ContainsKey((ScaleTypeEnum)Enum.Parse(typeof(ScaleTypeEnum), item.Attributes["Code"].Value)))
                     {
@@ -124,17 +124,16 @@ namespace GarsaVik
                     return 0;
                 }
 
-                //rh1: st2
                 foreach (XmlNode item in cmdNode.ChildNodes)
                 {
-                    XmlAttribute xa = item.Attributes["Code"];
-                    if (xa != null)
+                    XmlAttribute codeAttribute = item.Attributes["Code"];
+                    if (codeAttribute != null)
                     {
-                        XmlAttribute xaa = item.Attributes["CODName"];
+                        XmlAttribute codNameAttribute = item.Attributes["CODName"];
                         string cod = "";
-                        if (xaa != null)
+                        if (codNameAttribute != null)
                         {
-                            cod = xaa.Value;   // 秤通讯协议
+                            cod = codNameAttribute.Value;   // 秤通讯协议
                         }
                         if (cod == "")
                         {
@@ -145,44 +144,43 @@ namespace GarsaVik
                             codname = "STD";
                         }
 
-                        //st3: 商家通讯协议 + 秤类型
-                        if (xa.Value == scaletype && cod==codname)
+                        // 商家通讯协议 + 秤类型
+                        if (codeAttribute.Value == scaletype && cod==codname)
                         {
-                            //st3.2: 操作 ！！！
-                            XmlAttribute xaa2 = item.Attributes[operation];
-                            if (xaa2 != null)
+                            // 操作
+                            XmlAttribute operationAttribute = item.Attributes[operation];
+                            if (operationAttribute != null)
                             {
-                                return Convert.ToUInt16(xaa2.Value);
+                                return Convert.ToUInt16(operationAttribute.Value);
                             }
                         }
                     }
                 }
 
-                //st2.repeat
                 foreach (XmlNode item in cmdNode.ChildNodes)
                 {
-                    XmlAttribute xa = item.Attributes["Code"];
-                    if (xa != null)
+                    XmlAttribute codeAttribute = item.Attributes["Code"];
+                    if (codeAttribute != null)
                     {
-                        XmlAttribute xaa = item.Attributes["CODName"];
+                        XmlAttribute codNameAttribute = item.Attributes["CODName"];
                         string cod = "";
-                        if (xaa != null)
+                        if (codNameAttribute != null)
                         {
-                            cod = xaa.Value;
+                            cod = codNameAttribute.Value;
                         }
                         if (cod == "")
                         {
                             cod = "STD";
                         }
 
-                        //st3: 秤类型 + 通讯方式 = STD
-                        if (xa.Value == scaletype && cod=="STD")
+                        // 秤类型 + 通讯方式 = STD
+                        if (codeAttribute.Value == scaletype && cod=="STD")
                         {
-                            //st3.2: 操作
-                            XmlAttribute xaa2 = item.Attributes[operation];
-                            if (xaa2 != null)
+                            // 操作
+                            XmlAttribute operationAttribute = item.Attributes[operation];
+                            if (operationAttribute != null)
                             {
-                                return Convert.ToUInt16(xaa2.Value);
+                                return Convert.ToUInt16(operationAttribute.Value);
                             }
                         }
                     }
