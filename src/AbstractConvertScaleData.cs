@@ -103,7 +103,7 @@ namespace GarsaVik
 
             transferParam.Header = head;
 
-            int nControl = head.Control & 0xF000;
+            int nControl = head.Control & (int)ResponseEnum.MASK_CTRL_RESPONSE;
             if (nControl == 0)
             {
                 return VerifyResult.OK;

@@ -140,10 +140,10 @@ namespace GarsaVik
 
 	internal enum ResponseEnum
 	{
-		MASK_CTRL_RESPONSE = unchecked( (int)0xF000 ),              // 相应掩码
-		MASK_CTRL_SCALE_TYPE = unchecked( (int)0x0FF0 ),              // 机型掩码
+		MASK_CTRL_RESPONSE = 0xF000,              // 相应掩码
+		MASK_CTRL_SCALE_TYPE = 0x0FF0,              // 机型掩码
 
-		OK = unchecked( (int)0x0000 ),
+		OK = 0x0000,
 		FNC = -0x1000,     // 功能码超范围
 		NFR = -0x2000,     // 数据区量不正确
 		FC = -0x3000,      // 数据区校验不正确

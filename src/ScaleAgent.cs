@@ -448,13 +448,13 @@ namespace GarsaVik
             _waitHandle.Reset();
             try
             {
-                List<int> _scaleIDs = new List<int>();
+                List<int> scaleIDs = new List<int>();
                 foreach (string id in scaleID.Split(','))
                 {
                     int value = 0;
                     if (int.TryParse(id, out value))
                     {
-                        _scaleIDs.Add(value);
+                        scaleIDs.Add(value);
                     }
                 }
 
@@ -462,7 +462,7 @@ namespace GarsaVik
                 {
                     if (thread != null)
                     {
-                        if (_scaleIDs.Contains(thread.ScaleInfo.ScaleID))
+                        if (scaleIDs.Contains(thread.ScaleInfo.ScaleID))
                         {
                             thread.Dispose();
                             Thread.Sleep(1);
@@ -569,11 +569,11 @@ namespace GarsaVik
 
                 File.Copy(_settings.Input, _settings.Output,true);
 
-                List<string> _deviceIDs = new List<string>();
+                List<string> deviceIDs = new List<string>();
                 _waitHandle.WaitOne();      // 全部线程加入之前, 线程事件与停止都要等待
                 foreach (MTStdScaleInfo scaleInfo in scale_all.Items)
                 {
-                    if (_deviceIDs.Contains(scaleInfo.DeviceID))
+                    if (deviceIDs.Contains(scaleInfo.DeviceID))
                     {
                         continue;
                     }
@@ -587,7 +587,7 @@ namespace GarsaVik
                     thread.ScaleTransferError += new TransferThread.OnScaleTransferError(thread_ScaleTransferError);
                     totalthread++;
                     _threadList.Add(thread);
-                    _deviceIDs.Add(scaleInfo.DeviceID);
+                    deviceIDs.Add(scaleInfo.DeviceID);
                     thread.Execute();
                 }
                 _waitHandle.Set();

@@ -91,10 +91,9 @@ namespace GarsaVik
             MTLogger.WriteLog("Command Control = " + command.Control.ToString(), LogLevel.Debug);
 
             // Get Convert Data Class
-            string scaleCommand = command.CommandText + "_" + Settings.ScaleTypeList[(ScaleTypeEnum)Enum.
-                Parse(typeof(ScaleTypeEnum), ScaleInfo.ScaleType.ToString())];
-            string resultString = "GarsaVik."+command.CommandText+"." + scaleCommand;
-            string strClassFullName = resultString;
+            string scaleCommand = command.CommandText + "_" + Settings.ScaleTypeList[ScaleInfo.ScaleType];
+            string baseClassName = "GarsaVik."+command.CommandText+"." + scaleCommand;
+            string strClassFullName = baseClassName;
 
             if (scaleInfo.CODName != "" && scaleInfo.CODName.ToLower() != "std")
             {
@@ -106,14 +105,14 @@ namespace GarsaVik
             }
             if (!FindClassName(strClassFullName))
             {
-                strClassFullName = resultString;
+                strClassFullName = baseClassName;
                 if (command.Format != "")
                 {
                     strClassFullName = strClassFullName + "_" + command.Format;
                 }
                 if (!FindClassName(strClassFullName))
                 {
-                    strClassFullName = resultString;
+                    strClassFullName = baseClassName;
                     if (scaleInfo.CODName != "" && scaleInfo.CODName.ToLower() != "std")
                     {
                         strClassFullName = strClassFullName + "_" + scaleInfo.CODName;
@@ -121,15 +120,12 @@ namespace GarsaVik
                     if (!FindClassName(strClassFullName))
                     {
                         strClassFullName = "GarsaVik." + command.CommandText + "." + command.CommandText +
-                            "_" + Settings.ScaleTypeList[(ScaleTypeEnum)Enum.Parse(typeof(ScaleTypeEnum),
-                            ScaleInfo.ScaleType.ToString())];
+                            "_" + Settings.ScaleTypeList[ScaleInfo.ScaleType];
                     }
                 }
             }
-            resultString = strClassFullName;
-
             Assembly assembly = Assembly.Load("GarsaVik");
-            _convertData = (AbstractConvertScaleData<T>)assembly.CreateInstance(resultString,
+            _convertData = (AbstractConvertScaleData<T>)assembly.CreateInstance(strClassFullName,
                 true, BindingFlags.Default, null, new object[] { scaleInfo, command }, null, null);
             if (_convertData == null)
             {
@@ -303,11 +299,11 @@ namespace GarsaVik
                 T recvData = dataList[i];
 
                 // Convert Data
-                byte[] cnvertData;
+                byte[] convertData;
                 try
                 {
                     MTLogger.WriteLog(_logScale + "Convert Data", LogLevel.Debug);
-                    cnvertData = _convertData.Delete(recvData, 0, 0);
+                    convertData = _convertData.Delete(recvData, 0, 0);
                 }
                 catch (Exception ex)
                 {
@@ -322,7 +318,7 @@ namespace GarsaVik
                     ScaleInfo.ScaleType.ToString());
                 byte[] sendData;
                 MTLogger.WriteLog(_logScale + "Assembly Data", LogLevel.Debug);
-                if (!_convertData.AssemblyData(cnvertData, 1, _convertData.GetControl(Command.Control), command, out sendData))
+                if (!_convertData.AssemblyData(convertData, 1, _convertData.GetControl(Command.Control), command, out sendData))
                 {
                     if (Command.Control != ControlTypeEnum.Delete)
                         Command.Control = ControlTypeEnum.Delete;
@@ -709,7 +705,7 @@ namespace GarsaVik
                         {
                             if (retData == null)
                                 break;
-                            AddSueecssList(retData);
+                            AddSuccessList(retData);
                             break;
                         }
                     } // while (DataErrorTimes < RepeatTime)
@@ -763,17 +759,17 @@ namespace GarsaVik
                 {
                     needTransfer = false;
                     // packing package
-                    byte[] tranferData = new byte[convertList.Count * convertList[0].Length];
+                    byte[] transferData = new byte[convertList.Count * convertList[0].Length];
                     for (int j = 0; j < convertList.Count; j++)
                     {
-                        convertList[j].CopyTo(tranferData, j * convertList[j].Length);
+                        convertList[j].CopyTo(transferData, j * convertList[j].Length);
                     }
 
                     ushort command = Settings.GetCommand(Command.CommandText, ScaleInfo.CODName, "update",
                         ScaleInfo.ScaleType.ToString());
                     byte[] sendData;
                     MTLogger.WriteLog(_logScale + "Assembly Data", LogLevel.Debug);
-                    if (!_convertData.AssemblyData(tranferData, (ushort)convertList.Count,
+                    if (!_convertData.AssemblyData(transferData, (ushort)convertList.Count,
                         _convertData.GetControl(Command.Control), command, out sendData))
                     {
                         failCount += recordList.Count;
@@ -813,7 +809,7 @@ namespace GarsaVik
                             if (retData == null)
                                 break;
 
-                            AddSueecssList(retData);
+                            AddSuccessList(retData);
                             break;
                         }
 
@@ -859,7 +855,7 @@ namespace GarsaVik
                 MTStdDataOutput.DataOutput<T>(Settings.OutputDirectory + Command.MTDataGuid + ".xml", outData);
             }
         }
-        private void AddSueecssList(T data)
+        private void AddSuccessList(T data)
         {
             _successdataList.Add(data);
         }
@@ -888,10 +884,10 @@ namespace GarsaVik
                     {
                         return null;
                     }
-                    T[] T1 = new T[1];
-                    T1[0] = null;
+                    T[] dataList = new T[1];
+                    dataList[0] = null;
 
-                    return T1;
+                    return dataList;
                 }
                 string dataFilename = Settings.InputDirectory + Command.MTDataGuid + ".xml";
                 if (!File.Exists(dataFilename))

@@ -319,7 +319,7 @@ namespace GarsaVik
                     PRIRONOR.Framework.LogManager.MTLogger.WriteLog(_logScale + "Scale Type = " + _scaleInfo.ScaleType, PRIRONOR.Framework.LogManager.LogLevel.Debug);
 
 
-                    if (!_settings.ScaleTypeList.ContainsKey((ScaleTypeEnum)Enum.Parse(typeof(ScaleTypeEnum), _scaleInfo.ScaleType.ToString())))
+                    if (!_settings.ScaleTypeList.ContainsKey(_scaleInfo.ScaleType))
                     {
                         _comm.Close();
                         _comm = null;
@@ -452,7 +452,7 @@ namespace GarsaVik
 	                                            0x00, 0x00, 
 	                                            0x00, 0x00, 0x00, 0x00, 0x00, 0x00,//秤类型： A03 获取秤巡检状态 
 	                                            0xCF,0xBB};
-                ushort ret = Utility.CalcCRC16(buf, 1, (byte)(buf.Length - 2));
+                ushort ret = Utility.CalcCRC16(buf, 1, buf.Length - 2);
                 byte[] crcbuf = BitConverter.GetBytes(ret);
                 buf[21] = crcbuf[1];
                 buf[22] = crcbuf[0];
@@ -492,12 +492,12 @@ namespace GarsaVik
                 {
                 }
                 if (recvbuf.Length - beginPosition < 15) { return returnType; }
-                ushort CRC_OWN = BitConverter.ToUInt16(recvbuf, 10 + beginPosition);
-                if (CRC_OWN == 0) { return returnType; }
-                ushort _RS232_Copyright = (ushort)((CRC_OWN & 0x0FF0) >> 4);
-                if (Enum.IsDefined(typeof(ScaleTypeEnum), _RS232_Copyright))
+                ushort control = BitConverter.ToUInt16(recvbuf, 10 + beginPosition);
+                if (control == 0) { return returnType; }
+                ushort scaleTypeCode = (ushort)((control & (int)ResponseEnum.MASK_CTRL_SCALE_TYPE) >> 4);
+                if (Enum.IsDefined(typeof(ScaleTypeEnum), scaleTypeCode))
                 {
-                    returnType = (ScaleTypeEnum)Enum.Parse(typeof(ScaleTypeEnum), _RS232_Copyright.ToString());
+                    returnType = (ScaleTypeEnum)scaleTypeCode;
                 }
 
             }

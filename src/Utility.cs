@@ -5,13 +5,13 @@ namespace GarsaVik
 {
     class Utility
     {
-        public static ushort CalcCRC16(byte[] buffer, int start, int count)
+        public static ushort CalcCRC16(byte[] buffer, int start, int end)
         {
             //CRC-CCITT (XModem) polynomial: x^16 + x^12 + x^5 + 1  (0x1021)
             int i, j;
             ushort crc = 0;
 
-            for (i = start; i < count; i++)
+            for (i = start; i < end; i++)
             {
                 crc ^= (ushort)(buffer[i] << 8);
                 for (j = 0; j < 8; j++)
@@ -27,14 +27,14 @@ namespace GarsaVik
             return crc;
         }
 
-        public static Object BytesToStruct(Byte[] bytes, Type strcutType)
+        public static Object BytesToStruct(Byte[] bytes, Type structType)
         {
-            Int32 size = Marshal.SizeOf(strcutType);
+            Int32 size = Marshal.SizeOf(structType);
             IntPtr buffer = Marshal.AllocHGlobal(size);
             try
             {
                 Marshal.Copy(bytes, 0, buffer, size);
-                return Marshal.PtrToStructure(buffer, strcutType);
+                return Marshal.PtrToStructure(buffer, structType);
             }
             finally
             {
