@@ -97,7 +97,7 @@ namespace GarsaVik.MT_CMD_A001
 
         public override MTStdDataExchange.Entity.MT_CMD_A001 ConvertData(byte[] scaledata,int size,ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A001> transferParam)
         {
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 68;
 
             byte[] result;

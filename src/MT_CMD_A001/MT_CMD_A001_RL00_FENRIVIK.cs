@@ -112,7 +112,7 @@ namespace GarsaVik.MT_CMD_A001
         public override MT_CMD_A001 ConvertData(byte[] scaledata, int size, ref GarsaVik.TransferDataParams<MT_CMD_A001> transferParam)
         {
 
-            transferParam.FinishChar = unchecked((Int16)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 120;
 
             byte[] bodyBytes;

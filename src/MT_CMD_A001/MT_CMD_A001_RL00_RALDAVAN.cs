@@ -113,7 +113,7 @@ namespace GarsaVik.MT_CMD_A001
         public override MT_CMD_A001 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A001> transferParam)
         {
             #region 数据验证
-            transferParam.FinishChar = unchecked((short)0xc000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 70;
 
             byte[] body;

@@ -116,7 +116,7 @@ namespace GarsaVik.MT_CMD_A001
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_A001 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A001> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 424;
             byte[] recvData;
             VerifyResult res = VerifyData(scaledata, size, out recvData, ref transferParam);

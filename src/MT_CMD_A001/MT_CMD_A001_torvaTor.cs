@@ -65,7 +65,7 @@ namespace GarsaVik.MT_CMD_A001
 
         public override MT_CMD_A001 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A001> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 73;
 
             byte[] data;

@@ -76,7 +76,7 @@ namespace GarsaVik.MT_CMD_A002
 
         public override MTStdDataExchange.Entity.MT_CMD_A002 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A002> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 4;
 
             byte[] byts;

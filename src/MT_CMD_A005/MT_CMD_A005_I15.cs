@@ -26,7 +26,7 @@ namespace GarsaVik.MT_CMD_A005
 
         public override MT_CMD_A005 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A005> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             byte[] dataBuf = null;
             transferParam.DataLength = 100;
             VerifyResult result = VerifyData(scaledata, size, out dataBuf, ref transferParam);

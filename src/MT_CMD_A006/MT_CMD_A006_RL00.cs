@@ -35,8 +35,8 @@ namespace GarsaVik.MT_CMD_A006
 
         public override MT_CMD_A006 ConvertData(byte[] scaledata, int size, ref GarsaVik.TransferDataParams<MT_CMD_A006> transferParam)
         {
-            transferParam.FinishChar = (Int16)0x4000;
-            transferParam.FinishChar = unchecked((Int16)0xC000);
+            transferParam.FinishChar = 0x4000;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 62;
 
             byte[] bodyBytes;

@@ -62,7 +62,7 @@ namespace GarsaVik.MT_CMD_A006
         /// <returns></returns>
         public override MT_CMD_A006 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A006> transferParam)
         {
-            transferParam.FinishChar = unchecked((int)0xFFFFC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 124;
 
             byte[] buffer;

@@ -51,7 +51,7 @@ namespace GarsaVik.MT_CMD_A007
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_A007 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A007> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 258;
             byte[] recvData;
             VerifyResult res = VerifyData(scaledata, size, out recvData, ref transferParam);

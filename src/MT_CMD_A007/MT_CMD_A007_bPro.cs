@@ -55,7 +55,7 @@ namespace GarsaVik.MT_CMD_A007
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_A007 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A007> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 296;
             byte[] byts;
             VerifyResult vResult = this.VerifyData(scaledata, size, out byts, ref transferParam);

@@ -49,7 +49,7 @@ namespace GarsaVik.MT_CMD_A008
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_A008 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A008> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 20;
 
             byte[] byts;

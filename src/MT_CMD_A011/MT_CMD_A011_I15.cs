@@ -52,7 +52,7 @@ namespace GarsaVik.MT_CMD_A011
         /// <returns></returns>
         public override MT_CMD_A011 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A011> transferParam)
         {
-            transferParam.FinishChar = unchecked((int)0xFFFFC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 72;
 
             byte[] buffer;

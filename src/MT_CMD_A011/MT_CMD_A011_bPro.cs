@@ -43,7 +43,7 @@ namespace GarsaVik.MT_CMD_A011
 
         public override MT_CMD_A011 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A011> transferParam)
         {
-            transferParam.FinishChar = -0x4000;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 408;
             byte[] data;
             VerifyResult verifyResult = base.VerifyData(scaledata, size, out data, ref transferParam);

@@ -37,7 +37,7 @@ namespace GarsaVik.MT_CMD_A011
         public override MT_CMD_A011 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A011> transferParam)
         {
             #region 数据验证
-            transferParam.FinishChar = unchecked((short)0xc000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 144;
 
             byte[] body;

@@ -51,7 +51,7 @@ namespace GarsaVik.MT_CMD_A012
         public override MT_CMD_A012 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A012> transferParam)
         {
             
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 59;
             byte[] data;
             var validResult = VerifyData(scaledata, size, out data, ref transferParam);

@@ -30,7 +30,7 @@ namespace GarsaVik.MT_CMD_A014
 
         public override MTStdDataExchange.Entity.MT_CMD_A014 ConvertData(byte[] scaledata,int size,ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A014> transferParam)
         {
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 20;
 
             byte[] result;

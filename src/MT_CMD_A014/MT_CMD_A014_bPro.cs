@@ -46,7 +46,7 @@ namespace GarsaVik.MT_CMD_A014
         public override MT_CMD_A014 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A014> transferParam)
         {
             #region 数据验证
-            transferParam.FinishChar = unchecked((short)0xc000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 43;
 
             byte[] body;

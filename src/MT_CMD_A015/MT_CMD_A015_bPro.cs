@@ -32,7 +32,7 @@ namespace GarsaVik.MT_CMD_A015
 
         public override MT_CMD_A015 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A015> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
 
 
             transferParam.DataLength = 30;

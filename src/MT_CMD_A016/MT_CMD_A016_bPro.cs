@@ -30,7 +30,7 @@ namespace GarsaVik.MT_CMD_A016
 
         public override MT_CMD_A016 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A016> transferParam)
         {
-            transferParam.FinishChar = -16384; transferParam.DataLength = 104;
+            transferParam.FinishChar = (short)ResponseEnum.NF; transferParam.DataLength = 104;
             byte[] data; VerifyResult result = this.VerifyData(scaledata, size, out data, ref transferParam);
             if (result == VerifyResult.Finished)
             {

@@ -62,7 +62,7 @@ namespace GarsaVik.MT_CMD_A018
         /// <returns></returns>
         public override MT_CMD_A018 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A018> transferParam)
         {
-            transferParam.FinishChar = unchecked((int)0xFFFFC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 168;
 
             byte[] buffer;

@@ -47,7 +47,7 @@ namespace GarsaVik.MT_CMD_A019
         public override MT_CMD_A019 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A019> transferParam)
         {
             transferParam.MaxDataCount = 1;
-            transferParam.FinishChar = unchecked((int)0xFFFFC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 0;
 
             byte[] buffer;

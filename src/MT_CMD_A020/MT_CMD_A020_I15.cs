@@ -38,7 +38,7 @@ namespace GarsaVik.MT_CMD_A020
         public override MTStdDataExchange.Entity.MT_CMD_A020 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A020> transferParam)
         {
             transferParam.MaxDataCount = 1;
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 102;
 
             byte[] byts;

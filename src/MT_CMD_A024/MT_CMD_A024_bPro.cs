@@ -38,7 +38,7 @@ namespace GarsaVik.MT_CMD_A024
         public override MT_CMD_A024 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A024> transferParam)
         {
             
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 168;
 
             byte[] data;

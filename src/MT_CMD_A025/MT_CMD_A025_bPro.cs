@@ -43,7 +43,7 @@ namespace GarsaVik.MT_CMD_A025
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_A025 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A025> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 928;
             byte[] recvData;
             VerifyResult res = VerifyData(scaledata, size, out recvData, ref transferParam);

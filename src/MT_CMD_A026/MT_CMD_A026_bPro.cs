@@ -31,7 +31,7 @@ namespace GarsaVik.MT_CMD_A026
         public override MT_CMD_A026 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A026> transferParam)
         {
             #region 数据验证
-            transferParam.FinishChar = -1024 * 16;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 928;
 
             byte[] body;

@@ -27,7 +27,7 @@ namespace GarsaVik.MT_CMD_A027
 
         public override MT_CMD_A027 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A027> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 928;
             byte[] buffer;
             switch (VerifyData(scaledata, size, out buffer, ref transferParam))

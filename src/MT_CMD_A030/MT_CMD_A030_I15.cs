@@ -51,7 +51,7 @@ namespace GarsaVik.MT_CMD_A030
 
         public override MTStdDataExchange.Entity.MT_CMD_A030 ConvertData(byte[] scaledata,int size,ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_A030> transferParam)
         {
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 114;
 
             byte[] result;

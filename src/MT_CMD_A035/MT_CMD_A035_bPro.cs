@@ -62,7 +62,7 @@ namespace GarsaVik.MT_CMD_A035
 
         public override MT_CMD_A035 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A035> transferParam)
         {
-            transferParam.FinishChar = -0x4000;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 272;
             byte[] data;
             VerifyResult verifyResult = base.VerifyData(scaledata, size, out data, ref transferParam);

@@ -26,7 +26,7 @@ namespace GarsaVik.MT_CMD_A036
 
         public override MT_CMD_A036 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A036> transferParam)
         {
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 44;
             byte[] data;
 

@@ -41,7 +41,7 @@ namespace GarsaVik.MT_CMD_A045
         public override MT_CMD_A045 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A045> transferParam)
         {
             #region 数据验证
-            transferParam.FinishChar = unchecked((short)0xc000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 26;
 
             byte[] body;

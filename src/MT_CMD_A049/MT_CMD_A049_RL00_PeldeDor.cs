@@ -41,7 +41,7 @@ namespace GarsaVik.MT_CMD_A049
 
         public override MT_CMD_A049 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_A049> transferParam)
         {
-            transferParam.FinishChar = -16384; transferParam.DataLength = 28;
+            transferParam.FinishChar = (short)ResponseEnum.NF; transferParam.DataLength = 28;
             byte[] data; VerifyResult result = this.VerifyData(scaledata, size, out data, ref transferParam);
             if (result == VerifyResult.Finished)
             {
