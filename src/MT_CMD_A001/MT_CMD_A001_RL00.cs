@@ -82,9 +82,9 @@ namespace GarsaVik.MT_CMD_A001
 
             System.BitConverter.GetBytes((UInt16)(scaledata.GroupNo)).CopyTo(buffer, 58);
 
-            int flagL = (int)((int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 1) + ((scaledata.Discount ? 1 : 0) << 5) + ((scaledata.RETRO ? 1 : 0) << 13));
+            int flags = (int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 1) + ((scaledata.Discount ? 1 : 0) << 5) + ((scaledata.RETRO ? 1 : 0) << 13);
 
-            System.BitConverter.GetBytes((UInt16)flagL).CopyTo(buffer, 60);
+            System.BitConverter.GetBytes((UInt16)flags).CopyTo(buffer, 60);
 
             System.BitConverter.GetBytes((UInt16)scaledata.BestDate).CopyTo(buffer, 62);
 
@@ -117,44 +117,44 @@ namespace GarsaVik.MT_CMD_A001
                 return null;
             }
 
-            MTStdDataExchange.Entity.MT_CMD_A001 command = new MTStdDataExchange.Entity.MT_CMD_A001();
-            command.Price = new PLUPrice[1];
-            command.Price[0] = new PLUPrice();
-            command.PLUName = new PLUDesc[1];
-            command.PLUName[0] = new PLUDesc();
-            command.PrintOut = new PLUPrintOut[0] ;//这段通讯不需要传打印字段到秤中
-            command.LabelNo = new PLULabel[1];
-            command.LabelNo[0] = new PLULabel();
-            command.PLUNo = BitConverter.ToInt32(result, 0);
-            command.ItemNo = Encoding.Default.GetString(result, 4, 13).Trim(new char[]{'\0'});
-            command.PLUName[0].TypeID = PLUDescTypeEnum.Root;
-            command.PLUName[0].TypeValue = Encoding.Default.GetString(result, 17, 28).Trim(new char[] { '\0' });
-            command.Price[0].TypeID = PLUPriceTypeEnum.Price1;
-            command.Price[0].TypeValue = (decimal)BitConverter.ToInt32(result, 46)/(int)Math.Pow(10,Command.DecimalDigits);
-            command.LabelNo[0].TypeID = PLULabelEnum.fixlabel;
-            command.LabelNo[0].TypeValue = (int)result[50];
-            command.TareNo = (int)result[51];
-            command.SANo = (int)BitConverter.ToUInt16(result, 52);
-            command.FixWeight = Utility.TransWeight(BitConverter.ToInt32(result, 54),1d);
-            command.GroupNo = (int)BitConverter.ToUInt16(result, 58);
-            UInt16 data = (UInt16)(result[60] & 0x0001)  ;
-            command.PriceMethod = PriceMethodEnum.ByWeight;
-            if (Enum.IsDefined(typeof(PriceMethodEnum), (int)data))
+            MTStdDataExchange.Entity.MT_CMD_A001 retData = new MTStdDataExchange.Entity.MT_CMD_A001();
+            retData.Price = new PLUPrice[1];
+            retData.Price[0] = new PLUPrice();
+            retData.PLUName = new PLUDesc[1];
+            retData.PLUName[0] = new PLUDesc();
+            retData.PrintOut = new PLUPrintOut[0] ;//这段通讯不需要传打印字段到秤中
+            retData.LabelNo = new PLULabel[1];
+            retData.LabelNo[0] = new PLULabel();
+            retData.PLUNo = BitConverter.ToInt32(result, 0);
+            retData.ItemNo = Encoding.Default.GetString(result, 4, 13).Trim(new char[]{'\0'});
+            retData.PLUName[0].TypeID = PLUDescTypeEnum.Root;
+            retData.PLUName[0].TypeValue = Encoding.Default.GetString(result, 17, 28).Trim(new char[] { '\0' });
+            retData.Price[0].TypeID = PLUPriceTypeEnum.Price1;
+            retData.Price[0].TypeValue = (decimal)BitConverter.ToInt32(result, 46)/(int)Math.Pow(10,Command.DecimalDigits);
+            retData.LabelNo[0].TypeID = PLULabelEnum.fixlabel;
+            retData.LabelNo[0].TypeValue = result[50];
+            retData.TareNo = result[51];
+            retData.SANo = BitConverter.ToUInt16(result, 52);
+            retData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(result, 54),1d);
+            retData.GroupNo = BitConverter.ToUInt16(result, 58);
+            UInt16 priceMethod = (UInt16)(result[60] & 0x0001)  ;
+            retData.PriceMethod = PriceMethodEnum.ByWeight;
+            if (Enum.IsDefined(typeof(PriceMethodEnum), (int)priceMethod))
             {
-                command.PriceMethod = (PriceMethodEnum)data; 
+                retData.PriceMethod = (PriceMethodEnum)priceMethod; 
             } 
 
-            command.ChangePrice = (((result[60] >> 1) & 0x0001) == 1) ? true : false;
-            command.Discount = (((result[60] >> 5) & 0x0001) == 1) ? true : false;
-            command.RETRO = (((BitConverter.ToUInt16(result, 60) >> 13) & 0x0001) == 1) ? true : false;
-            command.BestDate = (int)BitConverter.ToUInt16(result, 62);
-            command.SellDate = (int)BitConverter.ToUInt16(result, 64);
-            command.ETNo = (int)BitConverter.ToUInt16(result, 66);
+            retData.ChangePrice = ((result[60] >> 1) & 0x0001) == 1;
+            retData.Discount = ((result[60] >> 5) & 0x0001) == 1;
+            retData.RETRO = ((BitConverter.ToUInt16(result, 60) >> 13) & 0x0001) == 1;
+            retData.BestDate = BitConverter.ToUInt16(result, 62);
+            retData.SellDate = BitConverter.ToUInt16(result, 64);
+            retData.ETNo = BitConverter.ToUInt16(result, 66);
 
             transferParam.NextData = new MTStdDataExchange.Entity.MT_CMD_A001();
-            transferParam.NextData.PLUNo = command.PLUNo + 1;
+            transferParam.NextData.PLUNo = retData.PLUNo + 1;
             transferParam.Finished = false;
-            return command;
+            return retData;
         }
 
         /// <param name="from">起始序号</param>

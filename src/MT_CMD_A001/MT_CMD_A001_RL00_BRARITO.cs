@@ -76,9 +76,9 @@ namespace GarsaVik.MT_CMD_A001
             // 称重或记价
             if (scaledata.CountType == PLUCountTypeEnum.Normal && scaledata.PriceMethod == PriceMethodEnum.ByAmount)
             {
-                byte[] uintBuf = Encoding.Default.GetBytes(scaledata.Unit);
-                len = uintBuf.Length < 4 ? uintBuf.Length : 4;
-                Array.Copy(uintBuf, 0, retData, 54, len);
+                byte[] unitBuf = Encoding.Default.GetBytes(scaledata.Unit);
+                len = unitBuf.Length < 4 ? unitBuf.Length : 4;
+                Array.Copy(unitBuf, 0, retData, 54, len);
             }
             else
             {

@@ -23,7 +23,7 @@ namespace GarsaVik.MT_CMD_A001
                 return buffer;
             }
             //PLU号
-            BitConverter.GetBytes((Int32)scaledata.PLUNo).CopyTo(buffer, 0);
+            BitConverter.GetBytes(scaledata.PLUNo).CopyTo(buffer, 0);
             //商品码
             if (scaledata.ItemNo.Length < 13)
             {
@@ -149,13 +149,13 @@ namespace GarsaVik.MT_CMD_A001
             retData.Price[0].TypeValue = (decimal)BitConverter.ToInt32(bodyBytes, 58) / (decimal)Math.Pow(10, Command.DecimalDigits);
             //标签号
             retData.LabelNo[0].TypeID = PLULabelEnum.FormatNo;
-            retData.LabelNo[0].TypeValue = (int)bodyBytes[62];
+            retData.LabelNo[0].TypeValue = bodyBytes[62];
             //皮重号
-            retData.TareNo = (int)bodyBytes[63];
+            retData.TareNo = bodyBytes[63];
             //附加码
             retData.SANo = BitConverter.ToUInt16(bodyBytes, 64);
             //固定重量或单价或计数
-            retData.FixWeight = (decimal)Utility.TransWeight((long)BitConverter.ToInt32(bodyBytes, 66), 1d);
+            retData.FixWeight = Utility.TransWeight(BitConverter.ToInt32(bodyBytes, 66), 1d);
             //标志
             retData.GroupNo = BitConverter.ToUInt16(bodyBytes, 70);
             //标志1
@@ -165,13 +165,13 @@ namespace GarsaVik.MT_CMD_A001
             {
                 retData.PriceMethod = (PriceMethodEnum)flag;
             }
-            retData.ChangePrice = (((bodyBytes[72] >> 1) & 1) == 1) ? true : false;
-            retData.Discount = (((bodyBytes[72] >> 5) & 1) == 1) ? true : false;
-            retData.RETRO = (((BitConverter.ToUInt16(bodyBytes, 72) >> 13) & 1) == 1) ? true : false;
+            retData.ChangePrice = ((bodyBytes[72] >> 1) & 1) == 1;
+            retData.Discount = ((bodyBytes[72] >> 5) & 1) == 1;
+            retData.RETRO = ((BitConverter.ToUInt16(bodyBytes, 72) >> 13) & 1) == 1;
             //保质期
-            retData.BestDate = (int)BitConverter.ToUInt16(bodyBytes, 74);
+            retData.BestDate = BitConverter.ToUInt16(bodyBytes, 74);
             //限售期
-            retData.SellDate = (int)BitConverter.ToUInt16(bodyBytes, 76);
+            retData.SellDate = BitConverter.ToUInt16(bodyBytes, 76);
             //效验和
             retData.ETNo = BitConverter.ToInt32(bodyBytes, 78);
             //二级菜单

@@ -60,11 +60,11 @@ namespace GarsaVik.MT_CMD_A001
                 }
             }
 
-            foreach (PLULabel lablel in scaledata.LabelNo)
+            foreach (PLULabel label in scaledata.LabelNo)
             {
-                if (lablel.TypeID == PLULabelEnum._POST_LABEL_NO1)
+                if (label.TypeID == PLULabelEnum._POST_LABEL_NO1)
                 {
-                    send[50] = BitConverter.GetBytes(lablel.TypeValue)[0];
+                    send[50] = BitConverter.GetBytes(label.TypeValue)[0];
                 }
             }
 
@@ -148,41 +148,41 @@ namespace GarsaVik.MT_CMD_A001
             plu.Price[0].TypeValue = Convert.ToDecimal(BitConverter.ToInt32(body, 46)) / (decimal)Math.Pow(10, Command.DecimalDigits);
 
             plu.LabelNo[0].TypeID = PLULabelEnum._POST_LABEL_NO1;
-            plu.LabelNo[0].TypeValue = (int)body[50];
+            plu.LabelNo[0].TypeValue = body[50];
 
-            plu.TareNo = (int)body[51];
-            plu.SANo = (int)BitConverter.ToUInt16(body, 52);
-            plu.FixWeight = Utility.TransWeight((long)BitConverter.ToInt32(body, 54), 1.0);
-            plu.GroupNo = (int)BitConverter.ToUInt16(body, 58);
+            plu.TareNo = body[51];
+            plu.SANo = BitConverter.ToUInt16(body, 52);
+            plu.FixWeight = Utility.TransWeight(BitConverter.ToInt32(body, 54), 1.0);
+            plu.GroupNo = BitConverter.ToUInt16(body, 58);
 
-            int dispMode = ((int)body[60]) & 0x01;
+            int dispMode = (body[60]) & 0x01;
             plu.PriceMethod = PriceMethodEnum._TOTALPRICE;
             if (Enum.IsDefined(typeof(PriceMethodEnum), dispMode))
             {
                 plu.PriceMethod = (PriceMethodEnum)dispMode;
             }
 
-            plu.ChangePrice = ((((int)body[60]) >> 1) & 0x01) == 0x01;
-            plu.Discount = ((((int)body[60]) >> 5) & 0x01) == 0x01;
-            plu.RETRO = ((((int)BitConverter.ToUInt16(body, 60)) >> 13) & 0x01) == 0x01;
+            plu.ChangePrice = (((body[60]) >> 1) & 0x01) == 0x01;
+            plu.Discount = (((body[60]) >> 5) & 0x01) == 0x01;
+            plu.RETRO = (((BitConverter.ToUInt16(body, 60)) >> 13) & 0x01) == 0x01;
 
             plu.PrintOut[0].TypeID = PrintOutEnum._PRINT_BW;
-            bool blackWhite = ((((int)BitConverter.ToUInt16(body, 60)) >> 14) & 0x01) == 0x01;
+            bool blackWhite = (((BitConverter.ToUInt16(body, 60)) >> 14) & 0x01) == 0x01;
             plu.PrintOut[0].TypeValue = PrintOutValueEnum._NONE;
             if (blackWhite)
                 plu.PrintOut[0].TypeValue = PrintOutValueEnum._BLACK;
 
             plu.PrintOut[1].TypeID = PrintOutEnum._PRINT_FLAG;
-            bool flag = ((((int)BitConverter.ToUInt16(body, 60)) >> 15) & 0x01) == 0x01;
+            bool flag = (((BitConverter.ToUInt16(body, 60)) >> 15) & 0x01) == 0x01;
             plu.PrintOut[1].TypeValue = PrintOutValueEnum._NONE;
             if (flag)
                 plu.PrintOut[1].TypeValue = PrintOutValueEnum._BLACK;
 
-            plu.BestDate = (int)BitConverter.ToUInt16(body, 62);
+            plu.BestDate = BitConverter.ToUInt16(body, 62);
 
-            plu.SellDate = (int)BitConverter.ToUInt16(body, 64);
-            plu.ETNo = (int)BitConverter.ToUInt16(body, 66);
-            plu.DepartNo = (int)BitConverter.ToUInt16(body, 68);
+            plu.SellDate = BitConverter.ToUInt16(body, 64);
+            plu.ETNo = BitConverter.ToUInt16(body, 66);
+            plu.DepartNo = BitConverter.ToUInt16(body, 68);
 
             transferParam.NextData = new MT_CMD_A001();
             transferParam.NextData.PLUNo = plu.PLUNo + 1;

@@ -82,23 +82,23 @@ namespace GarsaVik.MT_CMD_A001
             BitConverter.GetBytes((UInt16)scaledata.ByCount).CopyTo(rels, 100);
             rels[102] = (byte)scaledata.SafeHanding;
             rels[103] = (byte)scaledata.StoreLogoID;
-            int iTmp = (int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 2) + ((scaledata.Discount ? 1 : 0) << 3);
+            int flags = (int)scaledata.PriceMethod + ((scaledata.ChangePrice ? 1 : 0) << 2) + ((scaledata.Discount ? 1 : 0) << 3);
             foreach (MTStdDataExchange.Entity.PLUPrintOut po in scaledata.PrintOut)
             {
                 if (po.TypeID == MTStdDataExchange.Entity.PrintOutEnum.One)
                 {
-                    iTmp += ((int)po.TypeValue << 4);
+                    flags += ((int)po.TypeValue << 4);
                 }
                 if (po.TypeID == MTStdDataExchange.Entity.PrintOutEnum.Two)
                 {
-                    iTmp += ((int)po.TypeValue << 8);
+                    flags += ((int)po.TypeValue << 8);
                 }
                 if (po.TypeID == MTStdDataExchange.Entity.PrintOutEnum.Three)
                 {
-                    iTmp += ((int)po.TypeValue << 12);
+                    flags += ((int)po.TypeValue << 12);
                 }
             }
-            BitConverter.GetBytes(iTmp).CopyTo(rels, 104);
+            BitConverter.GetBytes(flags).CopyTo(rels, 104);
             BitConverter.GetBytes(scaledata.BestDate).CopyTo(rels, 108);
             BitConverter.GetBytes(scaledata.SellDate).CopyTo(rels, 112);
             BitConverter.GetBytes(scaledata.ETNo).CopyTo(rels, 116);
@@ -139,7 +139,7 @@ namespace GarsaVik.MT_CMD_A001
             rels.LabelNo = new MTStdDataExchange.Entity.PLULabel[2] { new MTStdDataExchange.Entity.PLULabel(), new MTStdDataExchange.Entity.PLULabel() };
             rels.PLUNo = BitConverter.ToInt32(recvData, 0);
             rels.ItemNo = System.Text.Encoding.Default.GetString(recvData, 4, 13).Trim('\0');
-            rels.DepartNo = (int)recvData[19];
+            rels.DepartNo = recvData[19];
             rels.PLUName[0].TypeID = MTStdDataExchange.Entity.PLUDescTypeEnum.CN;
             rels.PLUName[0].TypeValue = System.Text.Encoding.Unicode.GetString(recvData, 20, 56).Trim('\0');
             rels.PLUName[1].TypeID = MTStdDataExchange.Entity.PLUDescTypeEnum.EN;
@@ -149,39 +149,39 @@ namespace GarsaVik.MT_CMD_A001
             rels.Price[1].TypeID = MTStdDataExchange.Entity.PLUPriceTypeEnum.Unit2;
             rels.Price[1].TypeValue = (decimal)BitConverter.ToInt32(recvData, 80) / (decimal)Math.Pow(10, Command.DecimalDigits);
             rels.LabelNo[0].TypeID = MTStdDataExchange.Entity.PLULabelEnum.One;
-            rels.LabelNo[0].TypeValue = (int)recvData[84];
+            rels.LabelNo[0].TypeValue = recvData[84];
             rels.LabelNo[1].TypeID = MTStdDataExchange.Entity.PLULabelEnum.Two;
-            rels.LabelNo[1].TypeValue = (int)recvData[85];
-            rels.TareNo = (int)recvData[86];
-            rels.PriceRuleNo = (int)recvData[87];
+            rels.LabelNo[1].TypeValue = recvData[85];
+            rels.TareNo = recvData[86];
+            rels.PriceRuleNo = recvData[87];
             rels.SANo = BitConverter.ToInt32(recvData, 88);
-            rels.FixWeight = Utility.TransWeight((long)BitConverter.ToInt32(recvData, 92), 10000d);
+            rels.FixWeight = Utility.TransWeight(BitConverter.ToInt32(recvData, 92), 10000d);
             rels.GroupNo = BitConverter.ToInt32(recvData, 96);
-            rels.ByCount = (int)BitConverter.ToInt16(recvData, 100);
-            rels.SafeHanding = (int)recvData[102];
-            rels.StoreLogoID = (int)recvData[103];
-            int iTmp0 = recvData[104] & 0x03;
+            rels.ByCount = BitConverter.ToInt16(recvData, 100);
+            rels.SafeHanding = recvData[102];
+            rels.StoreLogoID = recvData[103];
+            int priceMethod = recvData[104] & 0x03;
             rels.PriceMethod = MTStdDataExchange.Entity.PriceMethodEnum.KGPrice;
-            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PriceMethodEnum), iTmp0))
-                rels.PriceMethod = (MTStdDataExchange.Entity.PriceMethodEnum)iTmp0;
+            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PriceMethodEnum), priceMethod))
+                rels.PriceMethod = (MTStdDataExchange.Entity.PriceMethodEnum)priceMethod;
 
-            rels.ChangePrice = ((recvData[104] >> 2) & 0x01) == 1 ? true : false;
-            rels.Discount = ((recvData[104] >> 3) & 0x01) == 1 ? true : false;
+            rels.ChangePrice = ((recvData[104] >> 2) & 0x01) == 1;
+            rels.Discount = ((recvData[104] >> 3) & 0x01) == 1;
             rels.PrintOut[0].TypeID = MTStdDataExchange.Entity.PrintOutEnum.One;
-            int iTmp1 = (recvData[104] >> 4);
+            int printOut1 = (recvData[104] >> 4);
             rels.PrintOut[0].TypeValue = MTStdDataExchange.Entity.PrintOutValueEnum.Disable;
-            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), iTmp1))
-                rels.PrintOut[0].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)iTmp1;
+            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), printOut1))
+                rels.PrintOut[0].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)printOut1;
             rels.PrintOut[1].TypeID = MTStdDataExchange.Entity.PrintOutEnum.Two;
-            int iTmp2 = (recvData[105] & 0x0F);
+            int printOut2 = (recvData[105] & 0x0F);
             rels.PrintOut[1].TypeValue = MTStdDataExchange.Entity.PrintOutValueEnum.Disable;
-            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), iTmp2))
-                rels.PrintOut[1].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)iTmp2;
+            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), printOut2))
+                rels.PrintOut[1].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)printOut2;
             rels.PrintOut[2].TypeID = MTStdDataExchange.Entity.PrintOutEnum.Three;
-            int iTmp3 = (recvData[105] >> 4);
+            int printOut3 = (recvData[105] >> 4);
             rels.PrintOut[2].TypeValue = MTStdDataExchange.Entity.PrintOutValueEnum.Disable;
-            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), iTmp3))
-                rels.PrintOut[2].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)iTmp3;
+            if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PrintOutValueEnum), printOut3))
+                rels.PrintOut[2].TypeValue = (MTStdDataExchange.Entity.PrintOutValueEnum)printOut3;
 
             rels.BestDate = BitConverter.ToInt32(recvData, 108);
             rels.SellDate = BitConverter.ToInt32(recvData, 112);

@@ -53,12 +53,12 @@ namespace GarsaVik.MT_CMD_A001
             {
                 if (label.TypeID == PLULabelEnum.MainLabel)
                 {
-                    buffer[70] = (byte)System.BitConverter.GetBytes(label.TypeValue)[0];
+                    buffer[70] = System.BitConverter.GetBytes(label.TypeValue)[0];
                 }
             }
             
-            buffer[71] = (byte)(System.BitConverter.GetBytes((int)scaledata.PriceMethod)[0]);
-            buffer[72] = (byte)System.BitConverter.GetBytes(scaledata.TareNo)[0];
+            buffer[71] = System.BitConverter.GetBytes((int)scaledata.PriceMethod)[0];
+            buffer[72] = System.BitConverter.GetBytes(scaledata.TareNo)[0];
 
             return buffer;
         }
@@ -97,20 +97,20 @@ namespace GarsaVik.MT_CMD_A001
             PLUData.Price[0].TypeID = PLUPriceTypeEnum.UnitPrice;
             PLUData.Price[0].TypeValue = (decimal)System.BitConverter.ToInt32(data, 52) / (decimal)Math.Pow(10, Command.DecimalDigits);
 
-            PLUData.FixWeight = Utility.TransWeight((long)System.BitConverter.ToInt32(data, 56), 10d); 
+            PLUData.FixWeight = Utility.TransWeight(System.BitConverter.ToInt32(data, 56), 10d); 
             PLUData.ByCount = System.BitConverter.ToUInt16(data, 60);
             PLUData.GroupNo = System.BitConverter.ToUInt16(data, 62);
             PLUData.BestDate = System.BitConverter.ToUInt16(data, 64);
             PLUData.SellDate = System.BitConverter.ToUInt16(data, 66);
             PLUData.ETNo = System.BitConverter.ToUInt16(data, 68);
             PLUData.LabelNo[0].TypeID = PLULabelEnum.MainLabel;
-            PLUData.LabelNo[0].TypeValue = (int)data[70];
+            PLUData.LabelNo[0].TypeValue = data[70];
 
-            int pricemethod = (int)data[71];
+            int pricemethod = data[71];
             PLUData.PriceMethod = PriceMethodEnum.Weight;
             if (Enum.IsDefined(typeof(PriceMethodEnum), pricemethod)) PLUData.PriceMethod = (PriceMethodEnum)pricemethod;
 
-            PLUData.TareNo = (int)data[72];
+            PLUData.TareNo = data[72];
 
             transferParam.NextData = new MT_CMD_A001();
             transferParam.NextData.PLUNo = PLUData.PLUNo + 1;

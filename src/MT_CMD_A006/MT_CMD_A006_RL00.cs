@@ -35,7 +35,6 @@ namespace GarsaVik.MT_CMD_A006
 
         public override MT_CMD_A006 ConvertData(byte[] scaledata, int size, ref GarsaVik.TransferDataParams<MT_CMD_A006> transferParam)
         {
-            transferParam.FinishChar = 0x4000;
             transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 62;
 
@@ -56,7 +55,7 @@ namespace GarsaVik.MT_CMD_A006
 
             MT_CMD_A006 retData = new MT_CMD_A006();
             //广告号
-            retData.AdvNo = (int)BitConverter.ToInt16(bodyBytes, 0);
+            retData.AdvNo = BitConverter.ToInt16(bodyBytes, 0);
 
             //广告内容
             string msg = Encoding.Default.GetString(bodyBytes, 2, bodyBytes.Length - 2);

@@ -31,13 +31,13 @@ namespace GarsaVik.MT_CMD_A007
 
             rels[0] = 5;
             rels[2] = BitConverter.GetBytes(scaledata.ByMaxOpt > 4 ? 4 : scaledata.ByMaxOpt)[0];
-            Int32 iTmp = scaledata.ST +
+            Int32 flags = scaledata.ST +
                         ((scaledata.R == 0 ? 0 : 1) << 1) +
                         ((scaledata.X == 0 ? 0 : 1) << 4) +
                         ((scaledata.Min == 0 ? 0 : 1) << 6) +
                         ((scaledata.Pl == 0 ? 0 : 1) << 7) +
                         ((scaledata.Fg == 0 ? 0 : 1) << 9);
-            BitConverter.GetBytes((UInt16)iTmp).CopyTo(rels, 38);
+            BitConverter.GetBytes((UInt16)flags).CopyTo(rels, 38);
             return rels;
         }
         #endregion
@@ -68,7 +68,7 @@ namespace GarsaVik.MT_CMD_A007
             }
 
             MTStdDataExchange.Entity.MT_CMD_A007 rels = new MTStdDataExchange.Entity.MT_CMD_A007();
-            rels.ByMaxOpt = (int)recvData[2];
+            rels.ByMaxOpt = recvData[2];
             rels.ST = recvData[38] & 0x01;
             rels.R = (recvData[38] >> 1) & 0x01;
             rels.X = (recvData[38] >> 4) & 0x01;

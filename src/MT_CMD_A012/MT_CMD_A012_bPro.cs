@@ -69,18 +69,16 @@ namespace GarsaVik.MT_CMD_A012
                 return null;
             }
 
-            MT_CMD_A012 plu = new MT_CMD_A012();
-            plu.VendorNo = data[0];
-            string dlrName = System.Text.Encoding.Unicode.GetString(data, 4, 40).Trim('\0');
-            plu.VendorName = dlrName;
-            string pass = System.Text.Encoding.Default.GetString(data, 52, 6).Trim('\0');
-            plu.Password = pass;
+            MT_CMD_A012 vendor = new MT_CMD_A012();
+            vendor.VendorNo = data[0];
+            vendor.VendorName = System.Text.Encoding.Unicode.GetString(data, 4, 40).Trim('\0');
+            vendor.Password = System.Text.Encoding.Default.GetString(data, 52, 6).Trim('\0');
 
             transferParam.NextData = new MT_CMD_A012();
-            transferParam.NextData.VendorNo = plu.VendorNo + 1;
+            transferParam.NextData.VendorNo = vendor.VendorNo + 1;
 
             transferParam.Finished = false;
-            return plu;
+            return vendor;
          
         }
 

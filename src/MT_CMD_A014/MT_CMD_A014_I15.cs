@@ -49,16 +49,16 @@ namespace GarsaVik.MT_CMD_A014
                 return null;
             }
 
-            MTStdDataExchange.Entity.MT_CMD_A014 command = new MTStdDataExchange.Entity.MT_CMD_A014();
+            MTStdDataExchange.Entity.MT_CMD_A014 barcodedata = new MTStdDataExchange.Entity.MT_CMD_A014();
             scaledata = result;
-            command.Barcodeno = (int)scaledata[0];
-            command.Barcodetype = (int)scaledata[1];
-            command.Barcodeformat = Encoding.Default.GetString(result, 2, 18).Trim('\0');
+            barcodedata.Barcodeno = scaledata[0];
+            barcodedata.Barcodetype = scaledata[1];
+            barcodedata.Barcodeformat = Encoding.Default.GetString(result, 2, 18).Trim('\0');
 
             transferParam.NextData = new MTStdDataExchange.Entity.MT_CMD_A014();
-            transferParam.NextData.Barcodeno = command.Barcodeno + 1;
+            transferParam.NextData.Barcodeno = barcodedata.Barcodeno + 1;
             transferParam.Finished = false;
-            return command;
+            return barcodedata;
         }
 
         public override Byte[] Delete(MTStdDataExchange.Entity.MT_CMD_A014 scaledata, int from, int to)

@@ -68,16 +68,16 @@ namespace GarsaVik.MT_CMD_A014
 
             barcodedata.Barcodeno = BitConverter.ToInt32(body, 0);
 
-            barcodedata.Barcodetype = (int)body[4];
+            barcodedata.Barcodetype = body[4];
 
             barcodedata.Barcodeformat = System.Text.Encoding.Default.GetString(body, 5, 30).Trim('\0');
 
-            barcodedata.Parity = (int)body[35];
-            barcodedata.Itemno = (int)body[36];
-            barcodedata.Total = (int)body[37];
-            barcodedata.Weight = (int)body[38];
-            barcodedata.Count = (int)body[39];
-            barcodedata.Price = (int)body[40];
+            barcodedata.Parity = body[35];
+            barcodedata.Itemno = body[36];
+            barcodedata.Total = body[37];
+            barcodedata.Weight = body[38];
+            barcodedata.Count = body[39];
+            barcodedata.Price = body[40];
 
             transferParam.NextData = new MT_CMD_A014();
             transferParam.NextData.Barcodeno = barcodedata.Barcodeno + 1;

@@ -64,8 +64,8 @@ namespace GarsaVik.MT_CMD_A015
         {
             byte[] buffer = new byte[3 * 4];
             BitConverter.GetBytes(scaledata.LabelDefNo).CopyTo(buffer, 0);
-            BitConverter.GetBytes((int)from).CopyTo(buffer, 4);
-            BitConverter.GetBytes((int)to).CopyTo(buffer, 8);
+            BitConverter.GetBytes(from).CopyTo(buffer, 4);
+            BitConverter.GetBytes(to).CopyTo(buffer, 8);
 
             return buffer;
         }

@@ -28,7 +28,7 @@ namespace GarsaVik.MT_CMD_A019
                 scaledata.FlowNr = 0x0FFFFFFF;
             }
 
-            System.BitConverter.GetBytes((UInt32)(scaledata.FlowNr)).CopyTo(buffer, 0);
+            System.BitConverter.GetBytes(scaledata.FlowNr).CopyTo(buffer, 0);
 
             return buffer;
         }
@@ -82,10 +82,10 @@ namespace GarsaVik.MT_CMD_A019
 
             detail.OldPrice = (decimal)System.BitConverter.ToInt32(data, 50) / (decimal)Math.Pow(10, this.Command.DecimalDigits);
             detail.CurrentPrice = (decimal)System.BitConverter.ToInt32(data, 54) / (decimal)Math.Pow(10, this.Command.DecimalDigits);
-            detail.Weight = Utility.TransWeight((long)System.BitConverter.ToInt32(data, 58), 1d);
+            detail.Weight = Utility.TransWeight(System.BitConverter.ToInt32(data, 58), 1d);
 
             detail.TotalPrice = (decimal)System.BitConverter.ToInt32(data, 62) / (decimal)Math.Pow(10, this.Command.DecimalDigits);
-            int pricemethod = (int)System.BitConverter.ToInt16(data, 66);
+            int pricemethod = System.BitConverter.ToInt16(data, 66);
             detail.PriceMethod = pricemethod == 51 ? PriceMethodEnum.Count : PriceMethodEnum.Weight;
             if (detail.PriceMethod == PriceMethodEnum.Count)
             {
@@ -100,11 +100,11 @@ namespace GarsaVik.MT_CMD_A019
             if (!DateTime.TryParse(TradeTime, format, DateTimeStyles.None, out time)) time = DateTime.MinValue; 
             detail.TradeTime = time;
 
-            detail.Seller = (int)System.BitConverter.ToInt16(data, 74);
-            detail.ScaleNo = (int)System.BitConverter.ToInt16(data, 76);
-            detail.SellType = (int)System.BitConverter.ToInt16(data, 78);
-            detail.PluType = (int)data[80];
-            detail.PaperType = (int)data[81];
+            detail.Seller = System.BitConverter.ToInt16(data, 74);
+            detail.ScaleNo = System.BitConverter.ToInt16(data, 76);
+            detail.SellType = System.BitConverter.ToInt16(data, 78);
+            detail.PluType = data[80];
+            detail.PaperType = data[81];
             detail.ShopNum = System.Text.Encoding.Default.GetString(data, 82, 6);
             if (detail.ShopNum.IndexOf("\0") > 0) detail.ShopNum = detail.ShopNum.Substring(0, detail.ShopNum.IndexOf("\0"));
             detail.TraceCode = System.Text.Encoding.Default.GetString(data, 88, 20);

@@ -56,8 +56,8 @@ namespace GarsaVik.MT_CMD_A019
             retData.TradeDetails = new TradeDetails[0];
 
             //流水号
-            UInt32 temp = BitConverter.ToUInt32(bodyBytes, 0);
-            retData.FlowNr = temp >> 15;
+            UInt32 flowid = BitConverter.ToUInt32(bodyBytes, 0);
+            retData.FlowNr = flowid >> 15;
 
             //交易类型
             int packType = BitConverter.ToInt16(bodyBytes, 84);
@@ -65,9 +65,9 @@ namespace GarsaVik.MT_CMD_A019
             {
                 retData.TradeDetails = new TradeDetails[1];
                 TradeDetails details = new TradeDetails();
-                details.FlowID = temp;
-                details.FlowNr = (int)(temp >> 15);
-                details.SeqNr = (int)temp & 0x1FF;
+                details.FlowID = flowid;
+                details.FlowNr = (int)(flowid >> 15);
+                details.SeqNr = (int)flowid & 0x1FF;
                 details.PluNo = BitConverter.ToInt32(bodyBytes, 4);
                 details.ArticleNo = Encoding.Default.GetString(bodyBytes, 8, 13);
                 details.ArticleName = Encoding.Unicode.GetString(bodyBytes, 24, 32);
@@ -77,7 +77,7 @@ namespace GarsaVik.MT_CMD_A019
                 }
                 details.OldPrice = (decimal)BitConverter.ToInt32(bodyBytes, 56) / (decimal)Math.Pow(10, Command.DecimalDigits);
                 details.CurrentPrice = (decimal)BitConverter.ToInt32(bodyBytes, 60) / (decimal)Math.Pow(10, Command.DecimalDigits);
-                details.Weight = Utility.TransWeight((long)BitConverter.ToInt32(bodyBytes, 64), 1d);
+                details.Weight = Utility.TransWeight(BitConverter.ToInt32(bodyBytes, 64), 1d);
                 details.TotalPrice = (decimal)BitConverter.ToInt32(bodyBytes, 68) / (decimal)Math.Pow(10, Command.DecimalDigits);
                 int buyType = BitConverter.ToInt16(bodyBytes, 72);
                 details.PriceMethod = buyType == 51 ? PriceMethodEnum.Count : PriceMethodEnum.Value;
@@ -114,9 +114,9 @@ namespace GarsaVik.MT_CMD_A019
             }
             else //交易小计
             {
-                retData.TradeSubTotal.FlowID = temp;
-                retData.TradeSubTotal.FlowNr = (int)(temp >> 15);
-                retData.TradeSubTotal.SeqNr = (int)temp & 0x1FF;
+                retData.TradeSubTotal.FlowID = flowid;
+                retData.TradeSubTotal.FlowNr = (int)(flowid >> 15);
+                retData.TradeSubTotal.SeqNr = (int)flowid & 0x1FF;
                 retData.TradeSubTotal.TotalPrice = (decimal)BitConverter.ToInt32(bodyBytes, 68) / (decimal)Math.Pow(10, Command.DecimalDigits);
                 IFormatProvider format = new System.Globalization.CultureInfo("zh-CN", false);
                 string timestr = bodyBytes[76] + "-" + bodyBytes[75] + "-" + bodyBytes[74] + " " + bodyBytes[77] + ":" + bodyBytes[78] + ":" + bodyBytes[79];
@@ -130,7 +130,7 @@ namespace GarsaVik.MT_CMD_A019
                 retData.TradeSubTotal.SellType = BitConverter.ToInt16(bodyBytes, 84);
             }
             transferParam.NextData = new MT_CMD_A019();
-            transferParam.NextData.FlowNr = temp - 1;
+            transferParam.NextData.FlowNr = flowid - 1;
             transferParam.Finished = false;
             return retData;
         }

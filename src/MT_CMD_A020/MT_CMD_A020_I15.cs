@@ -61,7 +61,7 @@ namespace GarsaVik.MT_CMD_A020
             UInt32 recordNr = System.BitConverter.ToUInt32(byts, 0);
             recvData.FlowNr = recordNr >> 16;
 
-            if (byts[83] != (byte)1)
+            if (byts[83] != 1)
             {
                 recvData.TradeDetails = new TradeDetails[1];
                 TradeDetails tradeDetails = new TradeDetails();

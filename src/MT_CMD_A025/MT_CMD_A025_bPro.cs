@@ -63,9 +63,9 @@ namespace GarsaVik.MT_CMD_A025
             rels.ReportData = new MTStdDataExchange.Entity.WeekReportData();
             if (Enum.IsDefined(typeof(MTStdDataExchange.Entity.PaperTypeEnum), recvData[0]))
                 rels.ReportData.PaperType = (MTStdDataExchange.Entity.PaperTypeEnum)recvData[0];
-            rels.ReportData.Year = (int)recvData[1];
-            rels.ReportData.Month = (int)recvData[2];
-            rels.ReportData.Day = (int)recvData[3];
+            rels.ReportData.Year = recvData[1];
+            rels.ReportData.Month = recvData[2];
+            rels.ReportData.Day = recvData[3];
             rels.ReportData.WeekData = new MTStdDataExchange.Entity.ReportItem[7];
             for (int i = 0; i < 7; i++)
             {

@@ -55,9 +55,9 @@ namespace GarsaVik.MT_CMD_A026
             {
                 reportResult.ReportData.PaperType = (PaperTypeEnum)body[0];
             }
-            reportResult.ReportData.Year = (int)body[1];
-            reportResult.ReportData.Month = (int)body[2];
-            reportResult.ReportData.Day = (int)body[3];
+            reportResult.ReportData.Year = body[1];
+            reportResult.ReportData.Month = body[2];
+            reportResult.ReportData.Day = body[3];
             reportResult.ReportData.MonthData = new ReportItem[31];
             for (int i = 0; i < 31; i++)
             {

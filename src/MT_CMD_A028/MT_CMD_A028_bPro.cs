@@ -25,8 +25,8 @@ namespace GarsaVik.MT_CMD_A028
 
             System.BitConverter.GetBytes(scaledata.TraceNo).CopyTo(data, 0);
 
-            int i = scaledata.TraceText.Length < 40 ? scaledata.TraceText.Length : 40;
-            System.Text.Encoding.Unicode.GetBytes(scaledata.TraceText.Substring(0, i)).CopyTo(data, 4);
+            int len = scaledata.TraceText.Length < 40 ? scaledata.TraceText.Length : 40;
+            System.Text.Encoding.Unicode.GetBytes(scaledata.TraceText.Substring(0, len)).CopyTo(data, 4);
 
             return data;
         }

@@ -71,26 +71,26 @@ namespace GarsaVik.MT_CMD_A030
             }
 
 
-            MTStdDataExchange.Entity.MT_CMD_A030 command = new MTStdDataExchange.Entity.MT_CMD_A030();
+            MTStdDataExchange.Entity.MT_CMD_A030 retData = new MTStdDataExchange.Entity.MT_CMD_A030();
             scaledata = result;
-            command.MagicID = Convert.ToInt32(BitConverter.ToInt32(scaledata, 0));
-            command.ProductID = Convert.ToInt32(BitConverter.ToInt32(scaledata, 4));
-            command.PileRate = Convert.ToInt32(scaledata[8]);
-            command.FundRate = Convert.ToInt32(scaledata[9]);
-            command.Password = Encoding.Default.GetString(scaledata, 10, 3).Trim(new char[] { '\0' });
-            command.VipLevel = new VipLevelInfo[10];
+            retData.MagicID = BitConverter.ToInt32(scaledata, 0);
+            retData.ProductID = BitConverter.ToInt32(scaledata, 4);
+            retData.PileRate = scaledata[8];
+            retData.FundRate = scaledata[9];
+            retData.Password = Encoding.Default.GetString(scaledata, 10, 3).Trim(new char[] { '\0' });
+            retData.VipLevel = new VipLevelInfo[10];
             for (int i = 0; i < 10; i++)
             {
-                command.VipLevel[i] = new VipLevelInfo();
-                command.VipLevel[i].CardLevel = (int)scaledata[14 + i * 10];
-                command.VipLevel[i].DisRate = (int)scaledata[15 + i * 10];
-                command.VipLevel[i].Sum = (decimal)BitConverter.ToInt32(scaledata, 16 + i * 10) / (int)Math.Pow(10, Command.DecimalDigits);
-                command.VipLevel[i].Count = (int)scaledata[20 + i * 10];
+                retData.VipLevel[i] = new VipLevelInfo();
+                retData.VipLevel[i].CardLevel = scaledata[14 + i * 10];
+                retData.VipLevel[i].DisRate = scaledata[15 + i * 10];
+                retData.VipLevel[i].Sum = (decimal)BitConverter.ToInt32(scaledata, 16 + i * 10) / (int)Math.Pow(10, Command.DecimalDigits);
+                retData.VipLevel[i].Count = scaledata[20 + i * 10];
             }
 
             transferParam.NextData = null;
             transferParam.Finished = true;
-            return command;
+            return retData;
         }
 
         public override Byte[] Delete(MTStdDataExchange.Entity.MT_CMD_A030 scaledata, int from, int to)

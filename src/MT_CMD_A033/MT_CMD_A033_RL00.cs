@@ -54,7 +54,7 @@ namespace GarsaVik.MT_CMD_A033
             {
                 transferParam.NextData = null;
                 transferParam.Finished = true;
-                return null; ;
+                return null;
             }
 
             MT_CMD_A033 B_RamData = new MT_CMD_A033();

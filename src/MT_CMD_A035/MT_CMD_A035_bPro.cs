@@ -25,13 +25,13 @@ namespace GarsaVik.MT_CMD_A035
 
             System.BitConverter.GetBytes(scaledata.ScaleId).CopyTo(data, 0);
 
-            int nTmp = scaledata.ScaleDetail.Length < 20 ? scaledata.ScaleDetail.Length : 20;
-            Encoding.Unicode.GetBytes(scaledata.ScaleDetail.Substring(0, nTmp)).CopyTo(data, 4);
+            int len = scaledata.ScaleDetail.Length < 20 ? scaledata.ScaleDetail.Length : 20;
+            Encoding.Unicode.GetBytes(scaledata.ScaleDetail.Substring(0, len)).CopyTo(data, 4);
 
             System.BitConverter.GetBytes(scaledata.DepId).CopyTo(data, 44);
 
-            nTmp = scaledata.Accuracy.Length < 30 ? scaledata.Accuracy.Length : 30;
-            Encoding.Default.GetBytes(scaledata.Accuracy.Substring(0, nTmp)).CopyTo(data, 48);
+            len = scaledata.Accuracy.Length < 30 ? scaledata.Accuracy.Length : 30;
+            Encoding.Default.GetBytes(scaledata.Accuracy.Substring(0, len)).CopyTo(data, 48);
 
             System.BitConverter.GetBytes(scaledata.UnusedMem).CopyTo(data, 80);
 
@@ -51,11 +51,11 @@ namespace GarsaVik.MT_CMD_A035
 
             System.BitConverter.GetBytes(scaledata.Roundtype).CopyTo(data, 108);
 
-            nTmp = scaledata.AppVer.Length < 30 ? scaledata.AppVer.Length : 30;
-            Encoding.Unicode.GetBytes(scaledata.AppVer.Substring(0, nTmp)).CopyTo(data, 112);
+            len = scaledata.AppVer.Length < 30 ? scaledata.AppVer.Length : 30;
+            Encoding.Unicode.GetBytes(scaledata.AppVer.Substring(0, len)).CopyTo(data, 112);
 
-            nTmp = scaledata.ErrorLog.Length < 50 ? scaledata.ErrorLog.Length : 50;
-            Encoding.Unicode.GetBytes(scaledata.ErrorLog.Substring(0, nTmp)).CopyTo(data, 172);
+            len = scaledata.ErrorLog.Length < 50 ? scaledata.ErrorLog.Length : 50;
+            Encoding.Unicode.GetBytes(scaledata.ErrorLog.Substring(0, len)).CopyTo(data, 172);
 
             return data;
         }

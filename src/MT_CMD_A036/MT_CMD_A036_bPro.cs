@@ -44,13 +44,13 @@ namespace GarsaVik.MT_CMD_A036
                 return null;
             }
 
-            MT_CMD_A036 plu = new MT_CMD_A036();
+            MT_CMD_A036 discountData = new MT_CMD_A036();
 
-            plu.DiscountID = System.BitConverter.ToUInt16(data, 0);
-            plu.Discount = System.BitConverter.ToInt16(data, 42);
+            discountData.DiscountID = System.BitConverter.ToUInt16(data, 0);
+            discountData.Discount = System.BitConverter.ToInt16(data, 42);
 
 
-            return plu;
+            return discountData;
         }
 
         public override byte[] Delete(MT_CMD_A036 scaledata, int from, int to)

@@ -59,17 +59,17 @@ namespace GarsaVik.MT_CMD_A045
             }
             #endregion
 
-            MT_CMD_A045 plu = new MT_CMD_A045();
+            MT_CMD_A045 retData = new MT_CMD_A045();
 
-            plu.ID = BitConverter.ToInt32(body, 0);
-            plu.Attribute = (int)BitConverter.ToInt16(body, 4);
-            plu.Name = System.Text.Encoding.Default.GetString(body, 6, 20).Trim('\x00');
+            retData.ID = BitConverter.ToInt32(body, 0);
+            retData.Attribute = BitConverter.ToInt16(body, 4);
+            retData.Name = System.Text.Encoding.Default.GetString(body, 6, 20).Trim('\x00');
 
             transferParam.NextData = new MT_CMD_A045();
-            transferParam.NextData.ID = plu.ID + 1;
+            transferParam.NextData.ID = retData.ID + 1;
             transferParam.Finished = false;
 
-            return plu;
+            return retData;
         }
 
         public override byte[] Delete(MT_CMD_A045 scaledata, int from, int to)
