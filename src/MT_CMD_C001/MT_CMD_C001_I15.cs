@@ -93,7 +93,7 @@ namespace GarsaVik.MT_CMD_C001
 
         public override MT_CMD_C001 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_C001> transferParam)
         {
-            transferParam.FinishChar = unchecked((short)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 80;
 
             byte[] data;

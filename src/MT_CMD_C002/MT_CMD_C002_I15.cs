@@ -29,7 +29,7 @@ namespace GarsaVik.MT_CMD_C002
 
         public override MT_CMD_C002 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_C002> transferParam)
         {
-            transferParam.FinishChar = unchecked((Int16)0xC000);
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 21;
 
             byte[] bodyBytes;

@@ -29,7 +29,7 @@ namespace GarsaVik.MT_CMD_C003
 
         public override MT_CMD_C003 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_C003> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             byte[] dataBuf = null;
             transferParam.DataLength = 0x3e;
             VerifyResult result = VerifyData(scaledata, size, out dataBuf, ref transferParam);

@@ -46,7 +46,7 @@ namespace GarsaVik.MT_CMD_C007
 
         public override MT_CMD_C007 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_C007> transferParam)
         {
-            transferParam.FinishChar = -16384; transferParam.DataLength = 36;
+            transferParam.FinishChar = (short)ResponseEnum.NF; transferParam.DataLength = 36;
             byte[] data; VerifyResult result = this.VerifyData(scaledata, size, out data, ref transferParam);
             if (result == VerifyResult.Finished)
             {
@@ -91,7 +91,7 @@ namespace GarsaVik.MT_CMD_C007
 
         public override bool WriteConvertData(byte[] scaledata, int size, ref MT_CMD_C007 recvData, ref TransferDataParams<MT_CMD_C007> transferParam)
         {
-            transferParam.FinishChar = -16384; transferParam.DataLength = 36;
+            transferParam.FinishChar = (short)ResponseEnum.NF; transferParam.DataLength = 36;
             byte[] data; VerifyResult result = this.VerifyData(scaledata, size, out data, ref transferParam);
             if (result == VerifyResult.Finished)
             {

@@ -33,7 +33,7 @@ namespace GarsaVik.MT_CMD_C007
 
         public override MT_CMD_C007 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MT_CMD_C007> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             byte[] dataBuf = null;
             transferParam.DataLength = 36;
             VerifyResult verifyResult = VerifyData(scaledata, size, out dataBuf, ref transferParam);

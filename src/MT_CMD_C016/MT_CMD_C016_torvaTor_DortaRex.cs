@@ -45,7 +45,7 @@ namespace GarsaVik.MT_CMD_C016
         /// <returns></returns>
         public override MTStdDataExchange.Entity.MT_CMD_C016 ConvertData(byte[] scaledata, int size, ref TransferDataParams<MTStdDataExchange.Entity.MT_CMD_C016> transferParam)
         {
-            transferParam.FinishChar = -16384;
+            transferParam.FinishChar = (short)ResponseEnum.NF;
             transferParam.DataLength = 8;
 
             byte[] byts;
