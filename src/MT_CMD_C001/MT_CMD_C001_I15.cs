@@ -27,13 +27,13 @@ namespace GarsaVik.MT_CMD_C001
             byte[] itemNoBytes = System.Text.Encoding.Default.GetBytes(scaledata.ItemNo.Substring(0, length));
             System.Array.Copy(itemNoBytes, 0, result, 4, System.Math.Min(itemNoBytes.Length, 13));
             // 商品名稱
-            foreach (var plu in scaledata.PLUName)
+            foreach (var pluName in scaledata.PLUName)
             {
-                if (plu.TypeID == PLUDescTypeEnum.Line1)
+                if (pluName.TypeID == PLUDescTypeEnum.Line1)
                 {
                     // 商品名稱 只取前28byte
-                    length = plu.TypeValue.Length < 28 ? plu.TypeValue.Length : 28;
-                    byte[] nameBytes = System.Text.Encoding.Default.GetBytes(plu.TypeValue.Substring(0, length));
+                    length = pluName.TypeValue.Length < 28 ? pluName.TypeValue.Length : 28;
+                    byte[] nameBytes = System.Text.Encoding.Default.GetBytes(pluName.TypeValue.Substring(0, length));
                     System.Array.Copy(nameBytes, 0, result, 17, System.Math.Min(nameBytes.Length, 28));
                     break;
                 }
@@ -166,15 +166,15 @@ namespace GarsaVik.MT_CMD_C001
             // SA編號
             plu.SANo = System.BitConverter.ToUInt16(data, 52);
             // 固定重量
-            plu.FixWeight =  Utility.TransWeight((long)System.BitConverter.ToInt32(data, 54), 1d);
+            plu.FixWeight =  Utility.TransWeight(System.BitConverter.ToInt32(data, 54), 1d);
             // 群組編號
             plu.GroupNo = System.BitConverter.ToUInt16(data, 58);
             {
-                int attiribute = data[60] & 0x01;
+                int priceMethod = data[60] & 0x01;
                 plu.PriceMethod = PriceMethodEnum.PerItem;
-                if (Enum.IsDefined(typeof(PriceMethodEnum), attiribute))
+                if (Enum.IsDefined(typeof(PriceMethodEnum), priceMethod))
                 {
-                    plu.PriceMethod = (PriceMethodEnum)attiribute ;
+                    plu.PriceMethod = (PriceMethodEnum)priceMethod ;
                 }
                 plu.ChangePrice = (((data[60] >> 2) & 1) == 1);
                 plu.Discount = (((data[60] >> 6) & 1) == 1);

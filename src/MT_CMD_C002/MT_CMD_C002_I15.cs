@@ -51,7 +51,7 @@ namespace GarsaVik.MT_CMD_C002
             MT_CMD_C002 retData = new MT_CMD_C002();
 
             //键
-            retData.ID = (int)bodyBytes[0];
+            retData.ID = bodyBytes[0];
             //内容
             retData.Name = Encoding.Default.GetString(bodyBytes, 1, 20).Trim(new char[] { '\0' });
 

@@ -30,8 +30,8 @@ namespace GarsaVik.MT_CMD_C007
 
             System.BitConverter.GetBytes((scaledata.PluNo << 8) + scaledata.ID).CopyTo(data, 0);
 
-            int i = scaledata.TraceNo.Length < 20 ? scaledata.TraceNo.Length : 20;
-            System.Text.Encoding.Default.GetBytes(scaledata.TraceNo.Substring(0, i)).CopyTo(data, 8);
+            int len = scaledata.TraceNo.Length < 20 ? scaledata.TraceNo.Length : 20;
+            System.Text.Encoding.Default.GetBytes(scaledata.TraceNo.Substring(0, len)).CopyTo(data, 8);
 
             data[28] = (byte)(scaledata.GenerateTime.Year / 100);
             data[29] = (byte)(scaledata.GenerateTime.Year % 100);
@@ -125,8 +125,8 @@ namespace GarsaVik.MT_CMD_C007
             }
             recvData.GenerateTime = time;
 
-            recvData.Weight = Utility.TransWeight((long)System.BitConverter.ToInt32(data, 4), 10d);
-            recvData.SaleWeight = Utility.TransWeight((long)System.BitConverter.ToInt32(data, 32), 10d);
+            recvData.Weight = Utility.TransWeight(System.BitConverter.ToInt32(data, 4), 10d);
+            recvData.SaleWeight = Utility.TransWeight(System.BitConverter.ToInt32(data, 32), 10d);
 
             return recvData;
         }

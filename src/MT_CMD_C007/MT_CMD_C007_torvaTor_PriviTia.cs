@@ -52,16 +52,16 @@ namespace GarsaVik.MT_CMD_C007
             mt_cmd_c.ID = BitConverter.ToInt32(dataBuf, 0);
             mt_cmd_c.TraceNo = Encoding.Default.GetString(dataBuf, 8, 20).Trim(new char[1]);
             IFormatProvider provider = new CultureInfo("zh-CN", false);
-            string s = ((dataBuf[0x1c] * 100) + dataBuf[0x1d]).ToString() + "-" + dataBuf[30].ToString() + "-" + dataBuf[0x1f].ToString();
-            s = s + " 00:00:00";
+            string timeStr = ((dataBuf[0x1c] * 100) + dataBuf[0x1d]).ToString() + "-" + dataBuf[30].ToString() + "-" + dataBuf[0x1f].ToString();
+            timeStr = timeStr + " 00:00:00";
             DateTime result = new DateTime();
-            if (!DateTime.TryParse(s, provider, DateTimeStyles.None, out result))
+            if (!DateTime.TryParse(timeStr, provider, DateTimeStyles.None, out result))
             {
                 result = DateTime.MinValue;
             }
             mt_cmd_c.GenerateTime = result;
-            mt_cmd_c.Weight = Utility.TransWeight((long) BitConverter.ToInt32(dataBuf, 4), 10.0);
-            mt_cmd_c.SaleWeight = Utility.TransWeight((long) BitConverter.ToInt32(dataBuf, 0x20), 10.0);
+            mt_cmd_c.Weight = Utility.TransWeight(BitConverter.ToInt32(dataBuf, 4), 10.0);
+            mt_cmd_c.SaleWeight = Utility.TransWeight(BitConverter.ToInt32(dataBuf, 0x20), 10.0);
             transferParam.NextData = new MT_CMD_C007();
             transferParam.NextData.ID = mt_cmd_c.ID + 1;
             transferParam.Finished = false;

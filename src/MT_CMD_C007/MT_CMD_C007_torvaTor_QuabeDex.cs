@@ -37,15 +37,15 @@ namespace GarsaVik.MT_CMD_C007
                 buffer[i] = 0x30;
             }
 
-            byte[] _temp = System.Text.Encoding.Default.GetBytes(scaledata.ProductCode);
-            int len = _temp.Length < 8 ? _temp.Length : 8;
-            System.Array.Copy(_temp, 0, buffer, 8 - len, len);
-            System.Array.Copy(_temp, 0, buffer, 36 - len, len);
+            byte[] sourceArray = System.Text.Encoding.Default.GetBytes(scaledata.ProductCode);
+            int len = sourceArray.Length < 8 ? sourceArray.Length : 8;
+            System.Array.Copy(sourceArray, 0, buffer, 8 - len, len);
+            System.Array.Copy(sourceArray, 0, buffer, 36 - len, len);
 
-            _temp = System.Text.Encoding.Default.GetBytes(scaledata.TraceNo);
-            len = _temp.Length < 20 ? _temp.Length : 20;
-            System.Array.Copy(_temp, 0, buffer, 28 - len, len);
-            System.Array.Copy(_temp, 0, buffer, 66 - len, len);
+            sourceArray = System.Text.Encoding.Default.GetBytes(scaledata.TraceNo);
+            len = sourceArray.Length < 20 ? sourceArray.Length : 20;
+            System.Array.Copy(sourceArray, 0, buffer, 28 - len, len);
+            System.Array.Copy(sourceArray, 0, buffer, 66 - len, len);
 
             System.BitConverter.GetBytes((uint)Utility.TransWeight((double)scaledata.Weight, 1L)).CopyTo(buffer, 36);
             buffer[40] = (byte)(scaledata.GenerateTime.Year % 100);
@@ -55,9 +55,9 @@ namespace GarsaVik.MT_CMD_C007
             buffer[44] = (byte)scaledata.GenerateTime.Minute;
             buffer[45] = (byte)scaledata.GenerateTime.Second;
 
-            _temp = System.Text.Encoding.Default.GetBytes(scaledata.BatchNo);
-            len = _temp.Length < 16 ? _temp.Length : 16;
-            System.Array.Copy(_temp, 0, buffer, 82 - len, len);
+            sourceArray = System.Text.Encoding.Default.GetBytes(scaledata.BatchNo);
+            len = sourceArray.Length < 16 ? sourceArray.Length : 16;
+            System.Array.Copy(sourceArray, 0, buffer, 82 - len, len);
 
             buffer[82] = (byte)scaledata.DrifRate;
 

@@ -13,7 +13,7 @@ namespace GarsaVik.MT_CMD_C008
 
         public override byte[] ConvertData(MT_CMD_C008 scaledata, ref TransferDataParams<MT_CMD_C008> transferParam)
         {
-            byte[] buffer2;
+            byte[] nameBytes;
             byte[] dst = new byte[50];
             transferParam.MaxDataCount = 8;
             if (scaledata == null)
@@ -26,9 +26,9 @@ namespace GarsaVik.MT_CMD_C008
             int count = (sourceArray.Length < 6) ? sourceArray.Length : 6;
             Array.Copy(sourceArray, 0, dst, 4, count);
 
-            buffer2 = Encoding.Unicode.GetBytes(scaledata.ShopName);
-            count = (buffer2.Length < 40) ? buffer2.Length : 40;
-            Array.Copy(buffer2, 0, dst, 10, count);
+            nameBytes = Encoding.Unicode.GetBytes(scaledata.ShopName);
+            count = (nameBytes.Length < 40) ? nameBytes.Length : 40;
+            Array.Copy(nameBytes, 0, dst, 10, count);
             return dst;
         }
     }
